@@ -1,0 +1,12 @@
+namespace Bbs.YY
+{
+	using Bbs.Ch;
+
+	public class YYBbsInfo : ChBbsInfo
+	{
+        public YYBbsInfo(IBbsUrlParse p)
+            : base(p)
+		{
+		}
+	}
+}

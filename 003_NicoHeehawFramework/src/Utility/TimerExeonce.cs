@@ -1,0 +1,60 @@
+using System;
+using System.Threading;
+
+namespace NicoHeehaw.Framework.Utility {
+	/// <summary>
+	/// Ticks that fire while the action is still running are skipped, so the action never overlaps
+	/// itself.
+	/// </summary>
+	public class TimerExeonce : IDisposable {
+		private bool _runFlg = false;
+		private Timer _timer;
+		private Action _action;
+
+		private int _interval;
+		public int Interval { 
+            get { return _interval; }
+            set {
+                _interval = value;
+                // Setting Interval restarts the timer with a zero due time, so the action fires
+                // immediately.
+                _timer.Change(0, _interval);
+            }
+        }
+
+		public TimerExeonce(Action action, int mSec) {
+			_timer = new Timer(Tick, null, mSec, mSec);
+			_action = action;
+			_runFlg = false;
+
+			_interval = mSec;
+		}
+
+		private void Tick(object o) {
+			if (_runFlg) return;
+
+			try {
+				_runFlg = true;
+
+                _action();
+			}
+			finally {
+				_runFlg = false;
+			}
+		}
+
+		public void Dispose() {
+			if (_timer != null) {
+				var tmp = _timer;
+				_timer = null;
+
+				// The timer is disposed on a pool thread. A later Interval set would then hit a
+				// null timer and throw.
+				this.ThreadPool(_ => {
+					tmp.Dispose();
+					tmp = null;
+				});
+			}
+		}
+	}
+}
