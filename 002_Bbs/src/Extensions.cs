@@ -93,7 +93,7 @@ namespace Bbs
         /// <summary>
         /// Posts per day. threadId is read as seconds since 1970-01-01.
         /// </summary>
-        public static int ParseIkioi(int count, string threadId)
+        public static int ParseIkioi(this int count, string threadId)
         {
             var now = DateTime.UtcNow;
             // The parsed date has Kind Unspecified. DateTime subtraction ignores Kind, so it is

@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Net;
 using Bbs.Net;
-using Bbs.Parser;
 
 using VelmeMex;
 

@@ -7,7 +7,6 @@ namespace Bbs.YY
 {
 	using Bbs.Ch;
 	using Bbs.Net;
-	using Bbs.Parser;
 
 	public class YYBoard : ChBoard
 	{

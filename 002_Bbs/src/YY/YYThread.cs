@@ -4,7 +4,6 @@ namespace Bbs.YY
 {
 	using Bbs.Ch;
 	using Bbs.Net;
-	using Bbs.Parser;
 
 	/// <summary>
 	/// スレッドを取得する

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using Bbs.Net;
+
+namespace Bbs.OpenCh
+{
+
+
+    public static class OpenChRoot
+    {
+        public static IBbsInfo GetInfo()
+        {
+            // The menu info is built once and cached under this key.
+            var info = Cache.AutoCache<OpenChBbsInfo>("OpenChRoot", "GetInfo", () =>
+            {
+                var parse = new OpenChUrlParse("http://menu.open2ch.net/bbsmenu.html", true);
+                var x = new OpenChBbsInfo(parse) { Title = "open2ch" };
+                return x;
+            });
+            return info;
+        }
+
+        public static List<BbsThreadItem> GetList()
+        {
+            // The menu list is cached; later calls return the same list without downloading.
+            var items = Cache.AutoCache<List<BbsThreadItem>>("OpenChRoot", "", () =>
+            {
+                var info = GetInfo();
+
+                var webUrl = info.Url;
+                var res = BbsNet.GetBbs(webUrl, System.Text.Encoding.GetEncoding("SJIS"));
+
+                var data = res.ContentData;
+
+                var items2 = new List<BbsThreadItem>();
+
+                var rows = data.Split('\n');
+                for (var rowNo = 0; rowNo < rows.Length; rowNo++)
+                {
+                    var col = rows[rowNo];
+                    if (col.NoneValue()) continue;
+                    // Only lines starting with a board link on this domain become items; Count and
+                    // Ikioi stay zero.
+                    var match = col.Match(@"^<A HREF=(http://.*?\.open2ch\.net/\w+?/)>(.*?)</A><br>");
+
+                    if (!match.Success) continue;
+
+                    var item = new BbsThreadItem();
+                    // Numbered by items kept, so skipped lines leave no gaps.
+                    item.No = items2.Count + 1;
+                    item.Text = match.Groups[2].Value;
+                    item.Url = match.Groups[1].Value;
+                    item.Count = 0;
+                    item.Ikioi = 0;
+                    items2.Add(item);
+
+                    Cache.SetTitle(item.Url, item.Text);
+                }
+                return items2;
+            });
+
+            return items;
+        }
+
+        public static string FindTitle(string url)
+        {
+            return Cache.GetTitle(url);
+        }
+    }
+}
