@@ -60,10 +60,10 @@ namespace Bbs.Net
                 {
                     var data = ReadAll(res);
                     var result = new BbsResponse() { LastModified = res.LastModified };
-                    if (0 < range)
+                    // 部分取得の時は、続きでなければ -1（部分取得でない応答は人大杉などのページとしてそのまま返す）
+                    if (0 < range && res.StatusCode == HttpStatusCode.PartialContent)
                     {
-                        // 部分取得でない、または続きでない
-                        if (res.StatusCode != HttpStatusCode.PartialContent || data.Length == 0 || data[0] != '\n')
+                        if (data.Length == 0 || data[0] != '\n')
                         {
                             return new BbsResponse() { ContentData = "", LastModified = lastModified, ContentLength = -1 };
                         }
