@@ -33,7 +33,7 @@ namespace NicoHeehaw.Framework {
 			public int bottom;
 		}
 		[DllImport("user32.dll")]
-		public static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
+		public static extern bool GetWindowRect(IntPtr hWnd, ref RECT lpRect);
 
 		// ウィンドウのフォアグラウンド表示取得
 		[DllImport("user32.dll")]

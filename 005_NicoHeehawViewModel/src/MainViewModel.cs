@@ -408,7 +408,7 @@ namespace NicoHeehaw.ViewModel
             showThread(url);
             break;
             // ニコ生の場合
-          case BbsModeType.Niconico:
+          case BbsModeType.Thread:
             // ニコ生を開く
             showNiconico(url, title);
             // 該当の生放送に対応するしたらばを開いておく

@@ -175,7 +175,7 @@ namespace NicoHeehaw.View.Niconico
                 return;
 
             // Handleがドラッグ中は処理しない
-            if (View.MouseModule.CaptureType != CaptureType.None)
+            if (View.MouseModule.CaptureType != MouseModule.CaptureTypeEnum.None)
                 return;
 
             View.DispatchASync(ap);

@@ -1,6 +1,5 @@
 using System.Windows.Media;
 using System.Windows;
-using Bbs.LiveJupiter;
 
 namespace NicoHeehaw.ViewModel.Main
 {

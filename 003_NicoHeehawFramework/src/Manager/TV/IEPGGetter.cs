@@ -1,0 +1,8 @@
+namespace NicoHeehaw.Framework.Manager.TV
+{
+    /// <summary>
+    /// 番組表の取得元
+    /// </summary>
+    interface IEPGGetter
+    { }
+}
