@@ -417,7 +417,7 @@ namespace NicoHeehaw.ViewModel
             // address can share one tab, because showThread reuses tabs by URL.
             showThread(boarurl);
             break;
-          // Any mode other than Board or Niconico is reported with the same message as an address
+          // Any mode other than Board or Thread is reported with the same message as an address
           // that no handler recognised.
           default:
             // サポート外ならばエラー表示

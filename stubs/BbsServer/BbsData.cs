@@ -45,7 +45,7 @@ namespace BbsStub
     public class BoardThread
     {
         public Board Board { get; internal set; }
-        public long Key { get; internal set; }
+        public long Key { get; set; }
         public string Title { get; internal set; }
         public List<Post> Posts { get; } = new List<Post>();
         public bool Dropped { get; internal set; }

@@ -70,6 +70,22 @@ namespace BbsStub
             }
         }
 
+        /// <summary>
+        /// dat の置き換え（レスを texts で入れ替える。時刻は前のレスより後）
+        /// </summary>
+        public void ReplacePosts(BoardThread thread, params string[] texts)
+        {
+            lock (_lock)
+            {
+                var count = thread.Posts.Count;
+                foreach (var text in texts)
+                {
+                    AddPost(thread, text);
+                }
+                thread.Posts.RemoveRange(0, count);
+            }
+        }
+
         public void DropThread(BoardThread thread)
         {
             lock (_lock)
@@ -169,7 +185,8 @@ namespace BbsStub
         private static byte[] Reply(int status, byte[] body, string type, params string[] headers)
         {
             var reason = new Dictionary<int, string> { { 200, "OK" }, { 206, "Partial Content" }, { 304, "Not Modified" }, { 404, "Not Found" }, { 416, "Requested Range Not Satisfiable" } };
-            var head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n{4}\r\n",
+            // プロキシとして答えるので Proxy-Connection でも閉じると伝える（無いと Mono が閉じた接続を使い回す）
+            var head = string.Format("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\nProxy-Connection: close\r\n{4}\r\n",
                 status, reason[status], type, body.Length, string.Concat(headers.Select(x => x + "\r\n")));
             return Encoding.ASCII.GetBytes(head).Concat(body).ToArray();
         }

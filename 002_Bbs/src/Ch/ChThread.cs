@@ -207,8 +207,8 @@ namespace Bbs.Ch
                         info.Range = 0;
 
                         // Blank data yields no posts from this call, so already shown posts are
-                        // not added again; the reset date and offset then make the next refresh
-                        // download the full dat.
+                        // not added again; GetNewList then adds the whole length to the offset, so
+                        // the next refresh reads only new posts.
                         response2.ContentData = "";
 
                         return response2;

@@ -223,7 +223,7 @@ namespace Bbs.Sc
 					if (res2.ContentLength != -1) {
 						// After a reset fetch, CurrentNo is set to the number of lines minus the
 						// trailing empty one, and the data is emptied, so this call adds no posts.
-						// The range stays at 0, so the next call reads the whole dat again.
+						// GetNewList then adds the whole length to the range, so later calls read only new posts.
 						info.CurrentNo = res2.ContentData.Split('\n').Count() - 1;
 
 						info.LastModified = DateTime.MinValue;
