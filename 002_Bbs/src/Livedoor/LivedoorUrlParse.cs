@@ -56,7 +56,6 @@ namespace Bbs.Livedoor
                 }
                 : new[]
                 {
-                    @"http://jbbs\.livedoor\.jp/bbs/read\.cgi/(\w+)/(\d+)/",
                     @"http://jbbs\.livedoor\.jp/(\w+)/(\d+)/",
                 });
             if (m != null)

@@ -537,9 +537,6 @@ namespace NicoHeehaw.Framework.Manager
 
                     if (this.Bbs.Type == BbsType.Net)
                     {
-                        // The longer tokens are replaced after the shorter ones, so "%rms" has
-                        // already lost its "%rs" part by now. Given "%rms", "%rs" matches "%r"
-                        // plus "ms", which turns into "-ms", for example.
                         fmt = fmt.Replace("%rs", "-");
                         fmt = fmt.Replace("%ds", "-");
                         fmt = fmt.Replace("%rms", "-");

@@ -280,6 +280,8 @@ namespace NicoHeehaw.View.Live {
 			var cls = new LiveThreadChangeIkioi();
 			var ls = cls.Start(Url, Title);
 			LiveManager.Add(this, ls);
+			// Back to refresh once moved; every Add resets the thread's interval in LiveManager.
+			SetStatus(LiveStatusType.リフレッシュ);
 		}
 	}
 }
