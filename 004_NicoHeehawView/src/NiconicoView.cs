@@ -381,6 +381,7 @@ namespace NicoHeehaw.View
                     System.Windows.Input.ModifierKeys.Shift && this.btnKakiko.IsEnabled)
             {
                 this.btnKakiko_Click(null, null);
+                e.Handled = true;
             }
         }
 

@@ -2,19 +2,15 @@
 // "authorize page" is a plain local HTML file that shows the PIN; any consumer key is accepted.
 using System;
 using System.IO;
-using System.Threading;
 
 namespace CoreTweet
 {
     public static class OAuth
     {
-        private static int _sessionCount = 0;
-
         public class OAuthSession
         {
             public string ConsumerKey { get; internal set; }
             public string ConsumerSecret { get; internal set; }
-            public string RequestToken { get; internal set; }
             /// <summary>The page to open in a browser; it shows the PIN to type in.</summary>
             public Uri AuthorizeUri { get; internal set; }
             internal string Pin { get; set; }
@@ -27,7 +23,6 @@ namespace CoreTweet
             {
                 throw new NotSupportedException("Only PIN (oob) sign-in is supported by this stand-in.");
             }
-            int n = Interlocked.Increment(ref _sessionCount);
             var pin = new Random(Guid.NewGuid().GetHashCode()).Next(0, 10000000).ToString("D7");
             var requestToken = "request-" + Guid.NewGuid().ToString("N");
 
@@ -40,7 +35,6 @@ namespace CoreTweet
             {
                 ConsumerKey = consumerKey,
                 ConsumerSecret = consumerSecret,
-                RequestToken = requestToken,
                 AuthorizeUri = new Uri(page),
                 Pin = pin,
             };

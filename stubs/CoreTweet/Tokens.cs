@@ -6,8 +6,6 @@ namespace CoreTweet
 {
     public class Tokens
     {
-        public string ConsumerKey { get; private set; }
-        public string ConsumerSecret { get; private set; }
         public string AccessToken { get; private set; }
         public string AccessTokenSecret { get; private set; }
 
@@ -21,8 +19,6 @@ namespace CoreTweet
         {
             var tokens = new Tokens
             {
-                ConsumerKey = consumerKey,
-                ConsumerSecret = consumerSecret,
                 AccessToken = accessToken,
                 AccessTokenSecret = accessSecret,
             };

@@ -64,6 +64,11 @@ namespace NicoHeehaw.Tests
             var res = Assert.Single(Res(bbs));
             Assert.Equal(5, res.No);
             Assert.Equal("五", res.Text);
+
+            // 短い dat に置き換わると保存した位置が末尾を越える（416）ので始めから読み直す
+            _f.Server.ReplacePosts(thread, "一");
+            Assert.Empty(Res(bbs));
+            Assert.Equal(1, bbs.GetInfo().CurrentNo);
         }
 
         [Theory]

@@ -1,9 +1,3 @@
-#region Imports
-
-using System.Text.RegularExpressions;
-
-#endregion
-
 namespace Bbs.Livedoor
 {
     /// <summary>
@@ -52,7 +46,7 @@ namespace Bbs.Livedoor
             var m = url.Match(threadFlg
                 ? new[]
                 {
-                    @"http://jbbs\.livedoor\.jp/bbs/(?:read|rawmode)\.cgi/(\w+)/(\d+)/(\d+)/",
+                    @"http://jbbs\.livedoor\.jp/bbs/read\.cgi/(\w+)/(\d+)/(\d+)/",
                 }
                 : new[]
                 {
