@@ -51,8 +51,11 @@ namespace NicoHeehaw
                     view.Show();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                // 起動できなかったことを知らせて終わる（メインウィンドウが無いまま残さない）
+                MessageBox.Show(ex.Message);
+                Current.Shutdown();
             }
         }
 

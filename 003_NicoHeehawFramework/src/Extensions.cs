@@ -189,7 +189,7 @@ namespace NicoHeehaw.Framework {
 				}
 			}
 
-			element.BeginAnimation(dp ,anims[0]);
+			element.BeginAnimation(dpnds[0] ,anims[0]);
 		}
 		public static int ミリ秒(this int msec){
 			return msec;

@@ -432,12 +432,13 @@ namespace NicoHeehaw.View
             this.DispatchASync(() =>
             {
                 this.KakikoTime--;
-                // After this first goes below zero, each later tick takes it further negative and
-                // only re-enables the button again.
+                // Once this goes below zero the button is released and the cooldown ends, so later
+                // ticks leave a post in progress alone.
                 if (this.KakikoTime < 0)
                 {
                     this.btnKakiko.Content = "書き込み";
                     this.btnKakiko.IsEnabled = true;
+                    this.KakikoTimeDefault = 0;
 
                     var brush = this.txtKakikoText.Background = this.txtKakikoName.Background = this.txtKakikoMail.Background = Brushes.White;
                 }
@@ -461,7 +462,7 @@ namespace NicoHeehaw.View
             {
                 if (!args.Handled)
                 {
-                    var ret = MessageBox.Show(this, args.Message, "書き込み確認");                    
+                    var ret = MessageBox.Show(this, args.Message, "書き込み確認", MessageBoxButton.OKCancel);
                     if (ret == MessageBoxResult.OK) args.Handled = true;
                 }
             });

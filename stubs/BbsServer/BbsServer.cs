@@ -86,11 +86,11 @@ namespace BbsStub
             }
         }
 
-        public void DropThread(BoardThread thread)
+        public void DropThread(BoardThread thread, bool dropped = true)
         {
             lock (_lock)
             {
-                thread.Dropped = true;
+                thread.Dropped = dropped;
             }
         }
 

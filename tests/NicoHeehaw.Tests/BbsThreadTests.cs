@@ -84,6 +84,12 @@ namespace NicoHeehaw.Tests
             _f.Server.DropThread(thread);
             Assert.Throws<BbsAboneException>(() => bbs.GetNewList());
             Assert.Throws<BbsAboneException>(() => BbsUtility.Create(thread.Url).GetList());
+
+            // 人大杉のページは保存した位置を動かさないので、戻れば続きから読む
+            _f.Server.DropThread(thread, false);
+            _f.Server.AddPost(thread, "二");
+            var res = Assert.Single(Res(bbs));
+            Assert.Equal(2, res.No);
         }
 
         [Fact]

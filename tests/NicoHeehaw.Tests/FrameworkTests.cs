@@ -122,7 +122,7 @@ namespace NicoHeehaw.Tests
                         {
                             var stream = client.GetStream();
                             var reader = new StreamReader(stream);
-                            var ok = reader.ReadLine().Split(' ')[1] == "/a.png";
+                            var ok = reader.ReadLine().Split(' ', '?')[1] == "/a.png";
                             while (reader.ReadLine() != "") { }
                             Interlocked.Increment(ref requests);
                             var body = ok ? png : new byte[0];
@@ -140,6 +140,7 @@ namespace NicoHeehaw.Tests
             var url = string.Format("http://127.0.0.1:{0}/a.png", ((IPEndPoint)listener.LocalEndpoint).Port);
 
             var path = ImageManager.Get(url);
+            string query = null;
             try
             {
                 Assert.StartsWith(ImageFolder, path);
@@ -147,10 +148,14 @@ namespace NicoHeehaw.Tests
                 Assert.Equal(path, ImageManager.Get(url));
                 Assert.Equal(1, requests);
                 Assert.Null(ImageManager.Get(url.Replace("a.png", "none.png")));
+                // 問い合わせ部分はファイル名に入れない
+                query = ImageManager.Get(url + "?size=large");
+                Assert.Equal(".png", Path.GetExtension(query));
             }
             finally
             {
                 File.Delete(path);
+                if (query != null) File.Delete(query);
                 listener.Stop();
             }
         }
@@ -230,6 +235,12 @@ namespace NicoHeehaw.Tests
                 Assert.Equal("token", set.TwitterAccessToken);
                 Assert.True(Read<History>(SettingManager.HistoryXmlPath).Contains("http://a.open2ch.net/a/"));
                 Assert.Equal("abc", Read<Framework.Manager.Setting.Cookies>(SettingManager.CookieXmlPath).Items["quit"].Single().Value);
+
+                // Main の無いファイルは読めて、作り直しの印（XmlReseted が false）になる
+                SettingManager.NicoHeehaw.XmlReseted = true;
+                SettingManager.NicoHeehaw.Main = null;
+                SettingManager.Quit();
+                Assert.False(Read<NicoHeehawSet>(SettingManager.NicoHeehawXmlPath).XmlReseted);
             }
             finally
             {

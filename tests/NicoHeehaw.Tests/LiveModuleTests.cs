@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
@@ -90,6 +91,24 @@ namespace NicoHeehaw.Tests
             var count = _ticks.Count;
             Thread.Sleep(3000);
             Assert.Equal(count, _ticks.Count);
+        }
+
+        [Fact]
+        public void Load_対応しないURLは断り登録を残さないのでほかのスレは読める()
+        {
+            var bad = new LiveModule("http://127.0.0.1/", "");
+            LiveModule live = null;
+            try
+            {
+                Assert.Throws<Exception>(() => bad.Load());
+                live = Load(F.NewThread(BbsServerFixture.OpenCh, "afterbad", "一").Url);
+                Wait(() => _res.Any());
+            }
+            finally
+            {
+                live?.Unload();
+                bad.Unload();
+            }
         }
 
         [Fact]

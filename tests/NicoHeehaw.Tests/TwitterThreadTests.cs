@@ -79,6 +79,27 @@ namespace NicoHeehaw.Tests
             }
         }
 
+        [Fact]
+        public void RefusedStreamIsShownOnceAndNotReopenedAtOnce()
+        {
+            Const.twitterAccessToken = ""; // the stand-in refuses the stream when it connects
+            var thread = Assert.IsType<TwitterThread>(BbsUtility.Create("#refused"));
+            try
+            {
+                var items = thread.GetNewList();
+                Thread.Sleep(1000);
+                items.AddRange(thread.GetNewList());
+
+                var item = Assert.Single(items.Cast<BbsResItem>());
+                Assert.Equal("システム", item.Name);
+                Assert.Equal("Not signed in.", item.Text);
+            }
+            finally
+            {
+                thread.Dispose();
+            }
+        }
+
         /// <summary>Collects GetNewList results until done holds, for up to 30 s.</summary>
         private static List<BbsResItem> PollUntil(TwitterThread thread, Func<List<BbsResItem>, bool> done)
         {

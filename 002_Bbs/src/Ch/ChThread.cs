@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using Bbs.Net;
 
@@ -122,6 +123,10 @@ namespace Bbs.Ch
             var response = GetThread(url);
             var data = response.ContentData;
 
+            // This overload page replaces the dat contents, so parsing it as posts would produce
+            // bogus entries, and the saved date and offset stay as they were.
+            if (data.Contains("<title>もうずっと人大杉</title>")) throw new BbsAboneException();
+
             // 返信中の最終更新日時を保存
             info.LastModified = response.LastModified;
 
@@ -130,10 +135,6 @@ namespace Bbs.Ch
 
             // 返却データ
             List<IBbsItem> result = new List<IBbsItem>();
-
-            // This overload page replaces the dat contents, so parsing it as posts would produce
-            // bogus entries.
-            if (data.Contains("<title>もうずっと人大杉</title>")) throw new BbsAboneException();
 
             foreach (var line in data.Split('\n'))
             {
@@ -154,15 +155,15 @@ namespace Bbs.Ch
                 item.Mail = 1 < d.Length ? d[1] : "";
                 item.Date = 2 < d.Length ? d[2] : "";
                 item.Text = 3 < d.Length ? d[3].ParseTextCh() : "";
-                item.ID = 2 < d.Length ? d[2] : "";
+                item.ID = 2 < d.Length ? Regex.Match(d[2], @"ID:(\S+)").Groups[1].Value : "";
                 result.Add(item);
 
                 // タイトル
                 if (item.No == 1)
                 {
                     // The fifth field is read only for the first post, which carries the thread
-                    // title; if that line has fewer than five fields, this throws.
-                    info.Title = d[4].HtmlDecode();
+                    // title; a line with fewer than five fields gives an empty title.
+                    info.Title = 4 < d.Length ? d[4].HtmlDecode() : "";
                     Cache.SetTitle(info.Url, info.Title);
                 }
             }

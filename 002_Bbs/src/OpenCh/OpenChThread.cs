@@ -118,13 +118,13 @@ namespace Bbs.OpenCh
 
             var res = GetThread(webUrl);
             var data = res.ContentData;
+            // This page title is treated as the thread having been removed; the saved state stays.
+            if (data.Contains("<title>もうずっと人大杉</title>"))
+                throw new BbsAboneException();
             info.LastModified = res.LastModified;
             // Range grows by the bytes received; for example 2048 bytes held plus 512 new gives
             // 2560 for the next request.
             info.Range += res.ContentLength;
-            // This page title is treated as the thread having been removed.
-            if (data.Contains("<title>もうずっと人大杉</title>"))
-                throw new BbsAboneException();
 
             var items = new List<IBbsItem>();
 
@@ -148,14 +148,14 @@ namespace Bbs.OpenCh
                 item.Mail = 1 < colum.Length ? colum[1] : "";
                 item.Date = 2 < colum.Length ? colum[2] : "";
                 item.Text = 3 < colum.Length ? colum[3].ParseTextCh() : "";
-                // ID is given the whole date field, the same value as Date.
-                item.ID = 2 < colum.Length ? colum[2] : "";
+                // ID is the poster ID after "ID:" in the date field.
+                item.ID = 2 < colum.Length ? Regex.Match(colum[2], @"ID:(\S+)").Groups[1].Value : "";
                 items.Add(item);
 
                 // Only the first reply's line carries the thread title in its fifth field.
                 if (item.No == 1)
                 {
-                    info.Title = colum[4].HtmlDecode();
+                    info.Title = 4 < colum.Length ? colum[4].HtmlDecode() : "";
                     Cache.SetTitle(info.Url, info.Title);
                 }
             }

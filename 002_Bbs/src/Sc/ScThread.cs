@@ -135,17 +135,17 @@ namespace Bbs.Sc
 			res = GetThread(url);
 			string data = res.ContentData;
 
-			// LastModified and Range are the state for the next differential request; Range grows
-			// by the bytes received, e.g. 1000 then 250 gives 1250.
-			info.LastModified = res.LastModified;
-			info.Range += res.ContentLength;
-
             // This title marks the server's overload page rather than dat content, so it is
-            // reported as its own exception.
+            // reported as its own exception and the saved state stays as it was.
             if (data.Contains("<title>もうずっと人大杉</title>"))
             {
                 throw new BbsAboneException();
             }
+
+			// LastModified and Range are the state for the next differential request; Range grows
+			// by the bytes received, e.g. 1000 then 250 gives 1250.
+			info.LastModified = res.LastModified;
+			info.Range += res.ContentLength;
 
 			List<IBbsItem> list = new List<IBbsItem>();
 			// Each non-empty dat line is one post; CurrentNo keeps counting across calls so
@@ -169,14 +169,14 @@ namespace Bbs.Sc
 				dat.Mail = (1 < cols.Length) ? cols[1] : "";
 				dat.Date = (2 < cols.Length) ? cols[2] : "";
 				dat.Text = (3 < cols.Length) ? cols[3].ParseTextCh() : "";
-				dat.ID = (2 < cols.Length) ? cols[2] : "";
+				dat.ID = (2 < cols.Length) ? Regex.Match(cols[2], @"ID:(\S+)").Groups[1].Value : "";
 
 				list.Add(dat);
 
 				// Only the first post carries the thread title in column 5; the title is cached by
 				// the board info URL.
 				if (dat.No == 1) {
-					info.Title = cols[4].HtmlDecode();
+					info.Title = (4 < cols.Length) ? cols[4].HtmlDecode() : "";
 					Cache.SetTitle(info.Url, info.Title);
 				}
 				

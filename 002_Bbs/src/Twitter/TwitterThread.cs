@@ -75,6 +75,11 @@ namespace Bbs.Twitter
 		private TwitterUrlParse _urlParse;
 		private IBbsInfo _info;
 
+		/// <summary>
+		/// 切れたストリームをつなぎ直すまでの秒数
+		/// </summary>
+		private const int RestartSec = 10;
+
 		private System.Threading.Thread _streamThread = null;
 		private IEnumerable<StreamingMessage> _stream = null;
 		private List<IBbsItem> _streamList = null;
@@ -150,16 +155,19 @@ namespace Bbs.Twitter
 		private void startTwitterStream(string url)
 		{
 			// A null _stream means no stream is running, so only one reader thread exists at a
-			// time.
-			if (_stream == null)
+			// time; the lock keeps the caller and the restarting reader thread from both starting one.
+			lock (_streamList)
 			{
-				var tokens = TwitterRoot.getTokens();
-				_stream = tokens.Streaming.StartStream(
-					StreamingType.User,
-					new StreamingParameters(track => url)
-			   );
-				_streamThread = new System.Threading.Thread(threadTwitterStream);
-				_streamThread.Start();
+				if (_stream == null)
+				{
+					var tokens = TwitterRoot.getTokens();
+					_stream = tokens.Streaming.StartStream(
+						StreamingType.User,
+						new StreamingParameters(track => url)
+				   );
+					_streamThread = new System.Threading.Thread(threadTwitterStream);
+					_streamThread.Start();
+				}
 			}
 		}
 
@@ -226,8 +234,9 @@ namespace Bbs.Twitter
 					_streamList.Add(item);
 				}
 			}
-			// After the stream ends or fails, it is cleared and restarted on this same thread,
-			// which reconnects without limit.
+			// After the stream ends or fails, it waits RestartSec and is then cleared and restarted
+			// from this thread, which reconnects without limit.
+			System.Threading.Thread.Sleep(RestartSec * 1000);
 			_stream = null;
 			startTwitterStream(Url);
 		}

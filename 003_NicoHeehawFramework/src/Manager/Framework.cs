@@ -133,9 +133,8 @@ namespace NicoHeehaw.Framework.Manager
 
         private static string createLocalPath(string url)
         {
-            // The extension is taken from the raw URL, so a query string after the extension ends
-            // up in the file name as well.
-            var ext = Path.GetExtension(url);
+            // The extension is taken from the URL's path, so a query string after it is left out.
+            var ext = Path.GetExtension(new Uri(url).AbsolutePath);
             // Hashing the URL gives a stable file name: the same URL always maps to the same file
             // in the image folder.
             var hash = url.MD5();
@@ -281,7 +280,8 @@ namespace NicoHeehaw.Framework.Manager
         {
             lock (lockObj)
             {
-                if (_modules.ContainsKey(liveModule))
+                List<string> old;
+                if (_modules.TryGetValue(liveModule, out old))
                 {
                     // Re-adding a module replaces its whole URL list rather than merging into it.
                     _modules[liveModule] = urls;
@@ -291,7 +291,16 @@ namespace NicoHeehaw.Framework.Manager
                     _modules.Add(liveModule, urls);
                 }
 
-                UpdateThreads();
+                try
+                {
+                    UpdateThreads();
+                }
+                catch
+                {
+                    // 対応しないURLがあれば、登録を元に戻してから知らせる
+                    if (old != null) _modules[liveModule] = old; else _modules.Remove(liveModule);
+                    throw;
+                }
             }
         }
 
@@ -373,8 +382,16 @@ namespace NicoHeehaw.Framework.Manager
                 else
                 {
                     // The constructor throws on an unsupported URL, which aborts the whole update
-                    // inside Add or Remove.
-                    live.Add(new LiveThreadItem(url));
+                    // inside Add or Remove; the items made so far in this update are closed first.
+                    try
+                    {
+                        live.Add(new LiveThreadItem(url));
+                    }
+                    catch
+                    {
+                        live.Except(_threads).ToList().ForEach(x => x.Dispose());
+                        throw;
+                    }
                     list2Str.Add(url);
                 }
             }

@@ -10,19 +10,22 @@ namespace NicoHeehaw.Framework.Utility {
 		private enum ThreadStatus {
 			None, Run, Aborting, Aborted
 		}
-		private ThreadStatus status = ThreadStatus.None;
+		private volatile ThreadStatus status = ThreadStatus.None;
 		public bool IsAborting { get { return status == ThreadStatus.Aborting; } }
 		public void Execute(Action<ThreadPoolEx> action) {
+			// Run is set before queueing, so an abort asked before the pool thread starts is kept.
+			status = ThreadStatus.Run;
 			ThreadPool.QueueUserWorkItem(_ => {
 				try {
-					status = ThreadStatus.Run;
 					action(this);
 				}
 				finally {
 					// A run that was asked to abort ends as Aborted, which is the state
 					// AbortAndWait spins on.
-					if(status == ThreadStatus.Aborting) status = ThreadStatus.Aborted;
-					if(status == ThreadStatus.Run) status = ThreadStatus.None;
+					lock(this) {
+						if(status == ThreadStatus.Aborting) status = ThreadStatus.Aborted;
+						if(status == ThreadStatus.Run) status = ThreadStatus.None;
+					}
 				}
 			});
 		}
@@ -34,15 +37,17 @@ namespace NicoHeehaw.Framework.Utility {
 			switch(status) {
 				case ThreadStatus.Run:
 				case ThreadStatus.Aborting:
-					status = ThreadStatus.Aborting;
-					while(status != ThreadStatus.Aborted) Thread.Sleep(0);
+					Abort();
+					while(status == ThreadStatus.Aborting) Thread.Sleep(0);
 					status = ThreadStatus.None;
 					break;
 			}
 		}
 		public void Abort() {
-			if(status == ThreadStatus.Run)
-				status = ThreadStatus.Aborting;
+			lock(this) {
+				if(status == ThreadStatus.Run)
+					status = ThreadStatus.Aborting;
+			}
 		}
 	}
 }

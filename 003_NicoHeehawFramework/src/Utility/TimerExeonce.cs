@@ -7,7 +7,7 @@ namespace NicoHeehaw.Framework.Utility {
 	/// itself.
 	/// </summary>
 	public class TimerExeonce : IDisposable {
-		private bool _runFlg = false;
+		private int _runFlg = 0;
 		private Timer _timer;
 		private Action _action;
 
@@ -23,23 +23,21 @@ namespace NicoHeehaw.Framework.Utility {
         }
 
 		public TimerExeonce(Action action, int mSec) {
-			_timer = new Timer(Tick, null, mSec, mSec);
 			_action = action;
-			_runFlg = false;
+			_runFlg = 0;
+			_timer = new Timer(Tick, null, mSec, mSec);
 
 			_interval = mSec;
 		}
 
 		private void Tick(object o) {
-			if (_runFlg) return;
+			if (Interlocked.CompareExchange(ref _runFlg, 1, 0) != 0) return;
 
 			try {
-				_runFlg = true;
-
                 _action();
 			}
 			finally {
-				_runFlg = false;
+				_runFlg = 0;
 			}
 		}
 

@@ -133,7 +133,7 @@ namespace NicoHeehaw.View.Controls
                     case InputCommonType.秒:
                         // Entering 2 seconds stores 2000. The resulting property change writes the
                         // text back through InputCommon_ValueChanged.
-                        Value = value * 1000;
+                        Value = (decimal)value * 1000;
                         break;
                     case InputCommonType.パーセント:
                         // The decimal cast avoids integer division, so 25 becomes 0.25 instead of

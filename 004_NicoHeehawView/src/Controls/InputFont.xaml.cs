@@ -147,7 +147,7 @@ namespace NicoHeehaw.View.Controls
                     FontSize = fm.Font.Size;
                     FontBold = fm.Font.Bold;
                 }
-                
+                init.Dispose();
             }
         }
 

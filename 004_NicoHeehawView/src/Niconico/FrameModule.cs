@@ -59,7 +59,7 @@ namespace NicoHeehaw.View.Niconico
 
         /// <summary>
         /// An unchanged position hides the frame, so a still mouse makes it go away on the next
-        /// tick.
+        /// tick, unless IsShowOne or IsShowInfinity asks for it.
         /// </summary>
         private Point oldMousePos;
         private void frameTick()
@@ -68,7 +68,7 @@ namespace NicoHeehaw.View.Niconico
             {
                 var s = Form.Control.MousePosition;
                 var ms = new Point(s.X, s.Y);
-                if (ms == oldMousePos)
+                if (ms == oldMousePos && !IsShowOne && !IsShowInfinity)
                 {
                     frameShow(false);
                     return;
@@ -77,8 +77,9 @@ namespace NicoHeehaw.View.Niconico
                 var endPoint =new Point(View.Left + View.Width, View.Top+ View.Height);
                 var nicoRect = new Rect(startPoint, endPoint);
                 // The frame shows when the mouse is within a 40 px band on either side of the
-                // edge: inside the outer rect but outside the inner one.
-                var inRect = new Rect(nicoRect.Left + 許容範囲, nicoRect.Top + 許容範囲, nicoRect.Width - 許容範囲 * 2, nicoRect.Height - 許容範囲 * 2);
+                // edge: inside the outer rect but outside the inner one, which is empty for a window
+                // smaller than the two bands.
+                var inRect = new Rect(nicoRect.Left + 許容範囲, nicoRect.Top + 許容範囲, Math.Max(0, nicoRect.Width - 許容範囲 * 2), Math.Max(0, nicoRect.Height - 許容範囲 * 2));
                 var outRect = new Rect(nicoRect.Left - 許容範囲, nicoRect.Top - 許容範囲, nicoRect.Width + 許容範囲 * 2, nicoRect.Height + 許容範囲 * 2);
                 var cond = outRect.InPoint(ms);
                 var icon = inRect.OutPoint(ms);

@@ -149,6 +149,7 @@ namespace NicoHeehaw.View.Niconico
             // Stop the source first so no new posts are queued while the view and timer are torn
             // down.
             this.live.Unload();
+            SettingManager.SettingUpdate -= SettingManager_SettingUpdate;
 
             if (this.ResView != null)
                 this.ResView.Unload();

@@ -55,6 +55,7 @@ namespace NicoHeehaw.ViewModel.Main
                     // Assigned as a deferred query, so the history is enumerated when the view
                     // reads it, not on this thread.
                     this.ItemSource = itemSource2;
+                    this.Title = "したらば＆YY";
                 }
                 catch (Exception e)
                 {

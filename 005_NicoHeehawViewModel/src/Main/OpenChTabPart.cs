@@ -192,9 +192,9 @@ namespace NicoHeehaw.ViewModel.Main
             var filter = this.FilterText;
             if (filter.HasNone()) return items;
 
-            // Splits on ASCII and full-width spaces. Consecutive spaces give an empty term, and
-            // Contains("") is true, so the filter then matches every item.
-            var filters = filter.Split(new char[] { ' ', '　' });
+            // Splits on ASCII and full-width spaces. Empty terms from consecutive spaces are
+            // dropped, since Contains("") is true and they would match every item.
+            var filters = filter.Split(new char[] { ' ', '　' }, StringSplitOptions.RemoveEmptyEntries);
             Func<string, bool> isFilters = (str) =>
                 {
                     foreach (var fil in filters)

@@ -61,6 +61,7 @@ namespace NicoHeehaw.ViewModel.Main
                     list2.AddRange(itemSource2);
 
                     this.ItemSource = list2;
+                    this.Title = "Twitter";
                 }
                 catch (System.Exception e) 
                 {

@@ -18,21 +18,18 @@ namespace CoreTweet.Core
         /// <summary>
         /// Opens a stream of the posts made after this call; with a "track" parameter, only those
         /// whose text contains one of its comma-separated words (ignoring case). Enumerating it
-        /// blocks waiting for new posts and never ends by itself.
+        /// blocks waiting for new posts and never ends by itself. As with a real connection, an
+        /// account that isn't signed in is refused when the enumeration starts.
         /// </summary>
         public IEnumerable<StreamingMessage> StartStream(StreamingType type, StreamingParameters parameters)
         {
-            if (_tokens.AccessToken == null)
-            {
-                throw new InvalidOperationException("Not signed in.");
-            }
             string[] words = null;
             object track;
             if (parameters != null && parameters.Parameters.TryGetValue("track", out track) && track != null)
             {
                 words = track.ToString().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             }
-            return TwitterService.Listen(TwitterService.Count, words);
+            return TwitterService.Listen(_tokens.AccessToken, TwitterService.Count, words);
         }
     }
 }

@@ -37,9 +37,13 @@ namespace CoreTweet.Core
             }
         }
 
-        /// <summary>Posts from index start on whose text holds one of words (all if words is null), waiting for new ones.</summary>
-        internal static IEnumerable<StreamingMessage> Listen(int start, string[] words)
+        /// <summary>Posts from index start on whose text holds one of words (all if words is null), waiting for new ones; refused without a signed-in account.</summary>
+        internal static IEnumerable<StreamingMessage> Listen(string accessToken, int start, string[] words)
         {
+            if (string.IsNullOrEmpty(accessToken))
+            {
+                throw new InvalidOperationException("Not signed in.");
+            }
             int next = start;
             while (true)
             {

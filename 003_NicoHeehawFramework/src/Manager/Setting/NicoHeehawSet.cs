@@ -478,15 +478,15 @@ namespace NicoHeehaw.Framework.Manager.Setting
         /// </summary>
         protected override void SetAfter()
         {
-            // SetAfter dereferences Main and Niconico before the null checks below, so a file with
-            // those versions marked done but the objects missing throws here first.
+            // A file with those versions marked done but Main or Niconico missing skips their
+            // defaults here and is marked for reset by the null checks below.
             if (ImageFolderPath.NoneValue()) { ImageFolderPath = "Image"; }
-            this.Main.ChFilterDefault = "番組ch BS実況 ニュース実況 なんでも";
-            this.Niconico.TitleFmtDefault = "%t(%c) %rs/%ds秒";
+            if (this.Main != null) this.Main.ChFilterDefault = "番組ch BS実況 ニュース実況 なんでも";
+            if (this.Niconico != null) this.Niconico.TitleFmtDefault = "%t(%c) %rs/%ds秒";
 
             // At least one view mode must be on; if all four are off, the flowing view is turned
             // back on.
-            if (!(this.Niconico.ShowViewFlow || this.Niconico.ShowViewOneList || this.Niconico.ShowViewList || this.Niconico.ShowViewNone))
+            if (this.Niconico != null && !(this.Niconico.ShowViewFlow || this.Niconico.ShowViewOneList || this.Niconico.ShowViewList || this.Niconico.ShowViewNone))
             {
                 this.Niconico.ShowViewFlow = true;
             }

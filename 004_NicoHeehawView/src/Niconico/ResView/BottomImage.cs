@@ -102,13 +102,13 @@ namespace NicoHeehaw.View.Niconico.ResView
                     {
                         string url = "h" + item.Value;
                         string path = ImageManager.Get(url);
-                        // The first link that yields no local path ends the loop, so later links
-                        // in the same comment are skipped too.
+                        // A link that yields no local path is skipped; later links in the same
+                        // comment are still tried.
                         if (path.HasNone())
-                            break;
+                            continue;
                         // Enqueued from a pool thread and dequeued on the UI thread; Queue<T> does
-                        // no locking of its own.
-                        ImagePaths.Enqueue(path);
+                        // no locking of its own, so both sides lock it.
+                        lock (ImagePaths) ImagePaths.Enqueue(path);
                     }
                     catch
                     {
@@ -138,7 +138,7 @@ namespace NicoHeehaw.View.Niconico.ResView
                 string url;
                 try
                 {
-                    url = ImagePaths.Dequeue();
+                    lock (ImagePaths) url = ImagePaths.Dequeue();
                     bitmap = new BitmapImage(new Uri(url));
                 }
                 catch
