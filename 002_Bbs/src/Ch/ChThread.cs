@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Web;
 using Bbs.Net;
 
@@ -155,7 +154,7 @@ namespace Bbs.Ch
                 item.Mail = 1 < d.Length ? d[1] : "";
                 item.Date = 2 < d.Length ? d[2] : "";
                 item.Text = 3 < d.Length ? d[3].ParseTextCh() : "";
-                item.ID = 2 < d.Length ? Regex.Match(d[2], @"ID:(\S+)").Groups[1].Value : "";
+                item.ID = 2 < d.Length ? d[2].Match(@"ID:(\S+)").Groups[1].Value : "";
                 result.Add(item);
 
                 // タイトル

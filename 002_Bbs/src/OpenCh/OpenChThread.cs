@@ -149,7 +149,7 @@ namespace Bbs.OpenCh
                 item.Date = 2 < colum.Length ? colum[2] : "";
                 item.Text = 3 < colum.Length ? colum[3].ParseTextCh() : "";
                 // ID is the poster ID after "ID:" in the date field.
-                item.ID = 2 < colum.Length ? Regex.Match(colum[2], @"ID:(\S+)").Groups[1].Value : "";
+                item.ID = 2 < colum.Length ? colum[2].Match(@"ID:(\S+)").Groups[1].Value : "";
                 items.Add(item);
 
                 // Only the first reply's line carries the thread title in its fifth field.

@@ -169,7 +169,7 @@ namespace Bbs.Sc
 				dat.Mail = (1 < cols.Length) ? cols[1] : "";
 				dat.Date = (2 < cols.Length) ? cols[2] : "";
 				dat.Text = (3 < cols.Length) ? cols[3].ParseTextCh() : "";
-				dat.ID = (2 < cols.Length) ? Regex.Match(cols[2], @"ID:(\S+)").Groups[1].Value : "";
+				dat.ID = (2 < cols.Length) ? cols[2].Match(@"ID:(\S+)").Groups[1].Value : "";
 
 				list.Add(dat);
 
