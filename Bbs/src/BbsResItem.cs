@@ -21,8 +21,8 @@ namespace Bbs
                 if (_no == value) return;
 
                 _no = value;
-                // The string must match the property name exactly. A typo is reported only in
-                // DEBUG builds.
+                // The string must match the property name exactly. A typo goes unreported, since
+                // ThrowOnInvalidPropertyName is never true.
                 OnPropertyChanged("No");
             }
         }

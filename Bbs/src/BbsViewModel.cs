@@ -14,9 +14,9 @@ namespace Bbs
         #region Debugging Aides
 
         /// <summary>
-        /// Warns the developer if this object does not have
-        /// a public property with the specified name. This
-        /// method does not exist in a Release build.
+        /// Throws if this object has no public property with the
+        /// specified name and ThrowOnInvalidPropertyName is true.
+        /// Calls to it are removed from Release builds.
         /// </summary>
         [System.Diagnostics.Conditional("DEBUG")]
         [System.Diagnostics.DebuggerStepThrough]

@@ -15,8 +15,7 @@ namespace Bbs
         {
             // The type's full name becomes key1, so every lookup for one type shares one
             // namespace.
-            var cache = Cache.AutoCache(type.ToString(), key2, createCache);
-            return cache;
+            return Cache.AutoCache(type.ToString(), key2, createCache);
         }
 
         public static T AutoCache<T>(string key1, string key2, Func<T> createCache)

@@ -11,8 +11,7 @@ namespace Bbs
         public static Match Match(this string str, string format)
         {
             var r1 = new Regex(format, RegexOptions.IgnoreCase);
-            var m = r1.Match(str);
-            return m;
+            return r1.Match(str);
         }
 
         /// <summary>
@@ -22,8 +21,7 @@ namespace Bbs
         {
             for (int i = 0; i < formats.Length; i++)
             {
-                var f = formats[i];
-                var r1 = new Regex(f, RegexOptions.IgnoreCase);
+                var r1 = new Regex(formats[i], RegexOptions.IgnoreCase);
                 var m = r1.Match(str);
                 if (m.Success)
                 {
@@ -39,26 +37,22 @@ namespace Bbs
         public static string ReplaceReg(this string str, string search, string replace)
         {
             var r1 = new Regex(search, RegexOptions.IgnoreCase);
-            var ret = r1.Replace(str, replace);
-            return ret;
+            return r1.Replace(str, replace);
         }
 
         public static bool HasValue(this string str)
         {
-            var isHasValue = !string.IsNullOrEmpty(str);
-            return isHasValue;
+            return !string.IsNullOrEmpty(str);
         }
 
         public static bool NoneValue(this string str)
         {
-            var isNoneValue = string.IsNullOrEmpty(str);
-            return isNoneValue;
+            return string.IsNullOrEmpty(str);
         }
 
         public static string Fmt(this string str, params object[] param)
         {
-            string text = string.Format(str, param);
-            return text;
+            return string.Format(str, param);
         }
 
         public static string ParseTextCh(this string text)
@@ -103,17 +97,16 @@ namespace Bbs
 
             // A non-numeric threadId throws FormatException.
             var start = Convert.ToDouble(threadId);
-            var _span = span.TotalSeconds - start;
+            var ageSeconds = span.TotalSeconds - start;
 
-            if (_span < Const.勢い調整)
+            if (ageSeconds < Const.勢い調整)
             {
-                _span = Const.勢い調整;
+                ageSeconds = Const.勢い調整;
             }
 
             // For example, 120 posts over 3600 s gives 120 / 3600 * 86400 = 2880. The cast
             // truncates toward zero.
-            var ikioi = (int)(((double)count / _span) * (24 * 60 * 60));
-            return ikioi;
+            return (int)((count / ageSeconds) * (24 * 60 * 60));
         }
 
         public static string HtmlDecode(this string text)

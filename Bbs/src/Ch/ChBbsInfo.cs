@@ -40,7 +40,7 @@ namespace Bbs.Ch
         public DateTime LastModified { get; set; }
 
         /// <summary>
-        /// 圧縮対象データの読取のバイト位置
+        /// 差分取得で次に読み取るバイト位置
         /// </summary>
         public long Range { get; set; }
 

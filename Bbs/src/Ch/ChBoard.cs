@@ -96,8 +96,7 @@ namespace Bbs.Ch
         /// <returns></returns>
         public List<IBbsItem> GetList()
         {
-            var result = GetNewList();
-            return result;
+            return GetNewList();
         }
 
         /// <summary>
@@ -141,7 +140,7 @@ namespace Bbs.Ch
                 // 広告？
                 if (Check広告(threadId)) continue;
 
-                // 返却ibつめーの作成
+                // 返却アイテムの作成
                 BbsThreadItem item = new BbsThreadItem();
                 item.Url = _urlParse.GetThreadUrl(threadId);
                 item.No = no;

@@ -24,7 +24,7 @@ namespace Bbs.Ch
         public static IBbsInfo GetInfo()
         {
             // The root info is built once and then served from the cache under this key.
-            var info = Cache.AutoCache<ChBbsInfo>("ChRoot", "GetInfo", () =>
+            return Cache.AutoCache<ChBbsInfo>("ChRoot", "GetInfo", () =>
                 {
                     var parse = new ChUrlParse("http://menu.2ch.net/bbsmenu.html", true);
                     return new ChBbsInfo(parse)
@@ -32,7 +32,6 @@ namespace Bbs.Ch
                         Title = "2ch"
                     };
                 });
-            return info;
         }
 
         /// <summary>
@@ -41,8 +40,8 @@ namespace Bbs.Ch
         public static List<BbsThreadItem> GetList()
         {
             // The whole menu is cached, so only the first call downloads it; later menu changes
-            // are not seen until the cache is cleared.
-            var list = Cache.AutoCache<List<BbsThreadItem>>("ChRoot", "", () =>
+            // are not seen for the life of the process.
+            return Cache.AutoCache<List<BbsThreadItem>>("ChRoot", "", () =>
                 {
                     // ベースURL
                     var info = GetInfo();
@@ -65,7 +64,7 @@ namespace Bbs.Ch
                         // スレッドがない場合
                         if (!match.Success) continue;
 
-                        // 返却ibつめーの作成
+                        // 返却アイテムの作成
                         BbsThreadItem item = new BbsThreadItem();
                         // Numbers follow the order boards were accepted, starting at 1, with
                         // skipped lines leaving no gaps.
@@ -81,7 +80,6 @@ namespace Bbs.Ch
                     }
                     return result;
                 });
-            return list;
         }
 
         /// <summary>
@@ -89,8 +87,7 @@ namespace Bbs.Ch
         /// </summary>
         public static string FindTitle(string url)
         {
-            var text = Cache.GetTitle(url);
-            return text;
+            return Cache.GetTitle(url);
         }
 
         #endregion

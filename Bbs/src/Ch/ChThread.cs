@@ -106,8 +106,7 @@ namespace Bbs.Ch
             info.LastModified = DateTime.MinValue;
             info.Range = 0;
 
-            var result = GetNewList();
-            return result;
+            return GetNewList();
         }
 
         /// <summary>
@@ -143,7 +142,7 @@ namespace Bbs.Ch
                 // 書き込みを分割
                 var d = line.Split(new string[] { "<>" }, StringSplitOptions.None);
 
-                // 返却ibつめーの作成
+                // 返却アイテムの作成
                 BbsResItem item = new BbsResItem();
                 // Numbering continues from the previous fetch, so a differential response gets
                 // numbers that pick up where the last one stopped.
@@ -228,7 +227,7 @@ namespace Bbs.Ch
         {
             var enc = Encoding.GetEncoding("sjis");
 
-            var answer = _urlParse.GetKakikoUrl();
+            var url = _urlParse.GetKakikoUrl();
             var refer = _urlParse.GetThreadUrl();
             var board = _urlParse.Board;
             var thread = _urlParse.Thread;
@@ -255,14 +254,14 @@ namespace Bbs.Ch
             cookies.Add(new Cookie("suka", "pontan", "/", domain));
 
             // 書き込みを投げてみる
-            string html = BbsNet.Post(answer, refer, postTable, cookies, enc);
+            string html = BbsNet.Post(url, refer, postTable, cookies, enc);
 
             // テーブルから送信情報の抽出
             if (html.Contains("<title>■ 書き込み確認 ■</title>"))
             {
-                var matchDelete = html.Match(@"<br><br><b> </b><br>(.*)<br><br></b>");
-                if (!matchDelete.Success) throw new BbsException("書き込み認証解析失敗！");
-                var confirm = matchDelete.Groups[1].Value;
+                var matchConfirm = html.Match(@"<br><br><b> </b><br>(.*)<br><br></b>");
+                if (!matchConfirm.Success) throw new BbsException("書き込み認証解析失敗！");
+                var confirm = matchConfirm.Groups[1].Value;
 
                 confirm = confirm.HtmlDecode();
                 confirm = confirm.Replace("<br />", "\r\n");
@@ -276,7 +275,7 @@ namespace Bbs.Ch
                 postTable = HtmlParser(html, postTable, enc);
 
                 // 再度書き込みを投げてみよう
-                html = BbsNet.Post(answer, refer, postTable, cookies, enc);
+                html = BbsNet.Post(url, refer, postTable, cookies, enc);
 
                 // それでも書き込み確認画面 orz
                 if (html.Contains("<title>■ 書き込み確認 ■</title>"))

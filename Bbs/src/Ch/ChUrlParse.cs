@@ -147,8 +147,7 @@ namespace Bbs.Ch
         /// </summary>
         public string GetThreadUrl()
         {
-            var text = GetThreadUrl(Thread);
-            return text;
+            return GetThreadUrl(Thread);
         }
 
         /// <summary>
@@ -158,8 +157,7 @@ namespace Bbs.Ch
         {
             // The trailing slash matches the form that ParseThreadUrl accepts, so the result
             // parses back into the same parts.
-            var text = string.Format("http://{0}/test/read.cgi/{1}/{2}/", Domain, Board, thread);
-            return text;
+            return string.Format("http://{0}/test/read.cgi/{1}/{2}/", Domain, Board, thread);
         }
 
         /// <summary>
@@ -167,8 +165,7 @@ namespace Bbs.Ch
         /// </summary>
         public string GetThreadDatUrl()
         {
-            var text = string.Format("http://{0}/{1}/dat/{2}.dat", Domain, Board, Thread);
-            return text;
+            return string.Format("http://{0}/{1}/dat/{2}.dat", Domain, Board, Thread);
         }
 
         /// <summary>
@@ -176,8 +173,7 @@ namespace Bbs.Ch
         /// </summary>
         public string GetBoradUrl()
         {
-            var text = string.Format("http://{0}/{1}/", Domain, Board);
-            return text;
+            return string.Format("http://{0}/{1}/", Domain, Board);
         }
 
         /// <summary>
@@ -185,8 +181,7 @@ namespace Bbs.Ch
         /// </summary>
         public string GetBoradDatUrl()
         {
-            var text = string.Format("http://{0}/{1}/subject.txt", Domain, Board);
-            return text;
+            return string.Format("http://{0}/{1}/subject.txt", Domain, Board);
         }
 
         /// <summary>
@@ -196,8 +191,7 @@ namespace Bbs.Ch
         {
             // The post goes to the domain's shared bbs.cgi; board and thread are identified in the
             // form fields.
-            var text = string.Format("http://{0}/test/bbs.cgi?guid=ON", Domain);
-            return text;
+            return string.Format("http://{0}/test/bbs.cgi?guid=ON", Domain);
         }
 
         #endregion

@@ -69,8 +69,7 @@ namespace Bbs.Livedoor
                 var info = Cache.AutoCache<string>(GetType(), infoUrl, () =>
                     {
                         // These boards are read as EUC-JP, unlike the Shift_JIS 2ch pages.
-                        var text = BbsNet.GetBbs(infoUrl, Encoding.GetEncoding("EUC-JP")).ContentData;
-                        return text;
+                        return BbsNet.GetBbs(infoUrl, Encoding.GetEncoding("EUC-JP")).ContentData;
                     });
 
                 // BBS情報の解析

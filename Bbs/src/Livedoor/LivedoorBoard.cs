@@ -93,8 +93,7 @@ namespace Bbs.Livedoor
         /// <returns></returns>
         public List<IBbsItem> GetList()
         {
-            var result = GetNewList();
-            return result;
+            return GetNewList();
         }
 
         /// <summary>
@@ -128,15 +127,15 @@ namespace Bbs.Livedoor
                 // duplicate lines are skipped.
                 int no = result.Count + 1;
                 string threadId = match.Groups[1].ToString();
-                string url2 = _urlParse.GetThreadUrl(threadId);
+                string threadUrl = _urlParse.GetThreadUrl(threadId);
                 string title = match.Groups[2].ToString();
                 string count = match.Groups[3].ToString();
 
-                // 返却ibつめーの作成
-                if (!result.Select(x => x.Url).Contains(url2))
+                // 返却アイテムの作成
+                if (!result.Select(x => x.Url).Contains(threadUrl))
                 {
                     BbsThreadItem item = new BbsThreadItem();
-                    item.Url = url2;
+                    item.Url = threadUrl;
                     item.No = no;
                     item.Text = title.HtmlDecode();
                     item.Count = Convert.ToInt32(count);
@@ -144,7 +143,7 @@ namespace Bbs.Livedoor
                     result.Add(item);
 
                     // キャッシュ
-                    Cache.SetTitle(url2, title);
+                    Cache.SetTitle(threadUrl, title);
                 }
             }
 

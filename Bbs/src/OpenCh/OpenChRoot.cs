@@ -10,19 +10,17 @@ namespace Bbs.OpenCh
         public static IBbsInfo GetInfo()
         {
             // The menu info is built once and cached under this key.
-            var info = Cache.AutoCache<OpenChBbsInfo>("OpenChRoot", "GetInfo", () =>
+            return Cache.AutoCache<OpenChBbsInfo>("OpenChRoot", "GetInfo", () =>
             {
                 var parse = new OpenChUrlParse("http://menu.open2ch.net/bbsmenu.html", true);
-                var x = new OpenChBbsInfo(parse) { Title = "open2ch" };
-                return x;
+                return new OpenChBbsInfo(parse) { Title = "open2ch" };
             });
-            return info;
         }
 
         public static List<BbsThreadItem> GetList()
         {
             // The menu list is cached; later calls return the same list without downloading.
-            var items = Cache.AutoCache<List<BbsThreadItem>>("OpenChRoot", "", () =>
+            return Cache.AutoCache<List<BbsThreadItem>>("OpenChRoot", "", () =>
             {
                 var info = GetInfo();
 
@@ -36,11 +34,11 @@ namespace Bbs.OpenCh
                 var rows = data.Split('\n');
                 for (var rowNo = 0; rowNo < rows.Length; rowNo++)
                 {
-                    var col = rows[rowNo];
-                    if (col.NoneValue()) continue;
+                    var line = rows[rowNo];
+                    if (line.NoneValue()) continue;
                     // Only lines starting with a board link on this domain become items; Count and
                     // Ikioi stay zero.
-                    var match = col.Match(@"^<A HREF=(http://.*?\.open2ch\.net/\w+?/)>(.*?)</A><br>");
+                    var match = line.Match(@"^<A HREF=(http://.*?\.open2ch\.net/\w+?/)>(.*?)</A><br>");
 
                     if (!match.Success) continue;
 
@@ -57,8 +55,6 @@ namespace Bbs.OpenCh
                 }
                 return items2;
             });
-
-            return items;
         }
 
         public static string FindTitle(string url)

@@ -131,12 +131,12 @@ namespace Bbs.OpenCh
             var rows = data.Split('\n');
             for (var rowNo = 0; rowNo < rows.Length; rowNo++)
             {
-                var col = rows[rowNo];
+                var line = rows[rowNo];
                 // Empty lines, including the one after the trailing newline, are skipped and do
                 // not advance CurrentNo.
-                if (col.NoneValue()) continue;
+                if (line.NoneValue()) continue;
 
-                var colum = col.Split(new[] { "<>" }, StringSplitOptions.None);
+                var colum = line.Split(new[] { "<>" }, StringSplitOptions.None);
 
                 var item = new BbsResItem();
                        // Reply numbers continue from the previous call, so a partial fetch keeps

@@ -148,7 +148,7 @@ namespace Bbs.OpenCh
         /// <summary>
         /// Urlを取得する。
         /// </summary>
-        /// <returns>Url構築成功={<see cref="Url"/>},構築失敗={null}</returns>
+        /// <returns>スレッドのURL</returns>
         public string GetThreadUrl()
         {
             return GetThreadUrl(Thread);
@@ -157,7 +157,7 @@ namespace Bbs.OpenCh
         /// Threadを任意で取得する
         /// </summary>
         /// <param name="thread">Thread</param>
-        /// <returns>Url構築成功={<see cref="Url"/>},構築失敗={null}</returns>
+        /// <returns>スレッドのURL</returns>
         public string GetThreadUrl(string thread)
         {
             // Built from the parsed parts, not from Url, so any accepted form gives this read.cgi
@@ -167,7 +167,7 @@ namespace Bbs.OpenCh
         /// <summary>
         /// Urlを取得する。
         /// </summary>
-        /// <returns>Url構築成功={<see cref="Url"/>},構築失敗={null}</returns>
+        /// <returns>datのURL</returns>
         public string GetThreadDatUrl()
         {
             return string.Format("http://{0}/{1}/dat/{2}.dat", Domain, Board, Thread);

@@ -96,10 +96,10 @@ namespace Bbs.Sc
             var rows = data.Split('\n');
             for (var rowNo = 0; rowNo < rows.Length; rowNo++)
             {
-                var col = rows[rowNo];
-                if (col.NoneValue()) continue;
+                var line = rows[rowNo];
+                if (line.NoneValue()) continue;
                 // Each line is "key.dat<>title (count)"; lines of any other shape are skipped.
-                var match = col.Match("^(.*?)\\.dat<>(.*) \\((.*?)\\)$");
+                var match = line.Match("^(.*?)\\.dat<>(.*) \\((.*?)\\)$");
 
                 if (!match.Success) continue;
 
@@ -144,9 +144,9 @@ namespace Bbs.Sc
         public bool Check広告(string threadId)
         {
             if (!Const.AdThreadIgnore) return false;
-            var nextthreadId = Convert.ToDouble(threadId);
+            var id = Convert.ToDouble(threadId);
             // Thread keys above 9000000000 are treated as adverts.
-            return 9000000000 < nextthreadId;
+            return 9000000000 < id;
         }
     }
 }

@@ -12,19 +12,17 @@ namespace Bbs.Sc
         public static IBbsInfo GetInfo()
         {
             // The menu info is built once and cached under this key.
-            var info = Cache.AutoCache<ScBbsInfo>("ScRoot", "GetInfo", () =>
+            return Cache.AutoCache<ScBbsInfo>("ScRoot", "GetInfo", () =>
             {
                 var parse = new ScUrlParse("http://menu.2ch.sc/bbsmenu.html", true);
-                var x = new ScBbsInfo(parse) { Title = "2ch.sc" };
-                return x;
+                return new ScBbsInfo(parse) { Title = "2ch.sc" };
             });
-            return info;
         }
 
         public static List<BbsThreadItem> GetList()
         {
             // The menu list is cached; later calls return the same list without downloading.
-            var items = Cache.AutoCache<List<BbsThreadItem>>("ScRoot", "", () =>
+            return Cache.AutoCache<List<BbsThreadItem>>("ScRoot", "", () =>
             {
                 var info = GetInfo();
 
@@ -38,11 +36,11 @@ namespace Bbs.Sc
                 var rows = data.Split('\n');
                 for (var rowNo = 0; rowNo < rows.Length; rowNo++)
                 {
-                    var col = rows[rowNo];
-                    if (col.NoneValue()) continue;
+                    var line = rows[rowNo];
+                    if (line.NoneValue()) continue;
                     // Only lines starting with a board link on this domain become items; Count and
                     // Ikioi stay zero.
-                    var match = col.Match(@"^<A HREF=(http://.*?\.2ch\.sc/\w+?/)>(.*?)</A><br>");
+                    var match = line.Match(@"^<A HREF=(http://.*?\.2ch\.sc/\w+?/)>(.*?)</A><br>");
 
                     if (!match.Success) continue;
 
@@ -59,8 +57,6 @@ namespace Bbs.Sc
                 }
                 return items2;
             });
-
-            return items;
         }
 
         public static string FindTitle(string url)

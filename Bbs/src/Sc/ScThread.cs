@@ -118,8 +118,7 @@ namespace Bbs.Sc
 			info.LastModified = DateTime.MinValue;
 			info.Range = 0;
 
-			List<IBbsItem> list = GetNewList();
-			return list;
+			return GetNewList();
 		}
 
 		/// <summary>
@@ -185,7 +184,7 @@ namespace Bbs.Sc
 		}
 
 		/// <summary>
-		/// Net.GetChに機能を依存
+		/// BbsNet.GetChThreadに機能を依存
 		/// </summary>
 		/// <param name="url"></param>
 		/// <returns></returns>
@@ -211,7 +210,7 @@ namespace Bbs.Sc
 				try
 				{
 					// 1回呼び出して、取得ができなかったら取得位置をリセットして再取得
-					// リセットして取得に成功したらそのまま呼び元に戻す（最新attedから読みなおしになるのでダブり発生）
+					// リセットして取得に成功したら、レス数をCurrentNoに入れデータを空にして戻す（ダブりなし）
 					info.LastModified = DateTime.MinValue;
 					info.Range = 0;
 

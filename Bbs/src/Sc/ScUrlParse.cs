@@ -59,8 +59,8 @@ namespace Bbs.Sc
 		{
 			get
 			{
-                // The read.cgi pattern comes first so that "test" is captured as the board;
-                // ParseBoardUrl then rejects it.
+                // The read.cgi pattern comes first so that "test" is not captured as the board;
+                // ParseBoardUrl would reject it.
                 return new string[]
                     {
                         @"http://(.*?\.2ch\.sc)/test/read\.cgi/(\w+)/" 

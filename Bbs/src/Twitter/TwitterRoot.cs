@@ -18,7 +18,7 @@ namespace Bbs.Twitter
         {
             // A new list is built on every call, so callers can change it without affecting
             // others.
-            var items = new List<BbsThreadItem>() {
+            return new List<BbsThreadItem>() {
                 new BbsThreadItem() { No = 1, Text = "NHK(#nhk)", Url = "#nhk", Count = 0, Ikioi = 0},
                 new BbsThreadItem() { No = 1, Text = "Eテレ(#etv)", Url = "#etv", Count = 0, Ikioi = 0},
                 new BbsThreadItem() { No = 1, Text = "日テレ(#ntv)", Url = "#ntv", Count = 0, Ikioi = 0},
@@ -28,7 +28,6 @@ namespace Bbs.Twitter
                 new BbsThreadItem() { No = 1, Text = "フジテレビ(#fujitv)", Url = "#fujitv", Count = 0, Ikioi = 0},
                 new BbsThreadItem() { No = 1, Text = "Tokyo MX(#tokyomx)", Url = "#tokyomx", Count = 0, Ikioi = 0},
              };
-            return items;
         }
 
 

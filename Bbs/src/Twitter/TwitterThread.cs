@@ -115,8 +115,7 @@ namespace Bbs.Twitter
 			IBbsInfo info = GetInfo();
 			info.CurrentNo = 0;
 
-			List<IBbsItem> list = GetNewList();
-			return list;
+			return GetNewList();
 		}
 
 		/// <summary>
