@@ -178,12 +178,10 @@ namespace NicoHeehaw.Framework {
 				int nextIdx = i + 1;
 
 				if (i == anims.Count - 1) {
-					AnimationTimeline dummy = anims[i];
-					dummy.Completed += (_, __) => element.Remove();
+					anims[i].Completed += (_, __) => element.Remove();
 				}
 				else {
-					AnimationTimeline dummy = anims[i];
-					dummy.Completed += (_, __) => {
+					anims[i].Completed += (_, __) => {
 						element.BeginAnimation(dpnds[nextIdx], anims[nextIdx]);
 					};
 				}
@@ -215,8 +213,7 @@ namespace NicoHeehaw.Framework {
 			return left;
 		}
 		public static T DeepClone<T>(this T target) {
-			var t = typeof(T);
-			return (T)target.DeepClone(t);
+			return (T)target.DeepClone(typeof(T));
 		}
 		/// <summary>
 		/// Fields are copied recursively, and the target type needs a parameterless constructor.

@@ -8,8 +8,7 @@ namespace NicoHeehaw.Framework {
 			Output(str);
 		}
 		public static void Debug(BbsResItem res) {
-			var str = "Url:{0}\nNo:{1}\nText:{2}\n".Fmt(res.Url, res.No, res.Text);
-			Output(str);
+			Output("Url:{0}\nNo:{1}\nText:{2}\n".Fmt(res.Url, res.No, res.Text));
 		}
 		public static void Debug(System.Exception ex) {
 			var tmp = ex;

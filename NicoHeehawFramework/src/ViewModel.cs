@@ -26,8 +26,7 @@ namespace NicoHeehaw.Framework
 
             if (handler != null)
             {
-                PropertyChangedEventArgs e = new PropertyChangedEventArgs(propertyName);
-                handler(this, e);
+                handler(this, new PropertyChangedEventArgs(propertyName));
             }
         }
 

@@ -117,7 +117,7 @@ namespace NicoHeehaw.Tests
             var item = new LiveThreadItem(F.NewThread(BbsServerFixture.OpenCh, "max", "一").Url);
             for (var i = 0; i < 30; i++)
             {
-                item.TimeDec();
+                item.TimeLengthen();
             }
             Assert.Equal(SettingManager.NicoHeehaw.LiveMaxThreadTime, item.DefalutSec);
         }

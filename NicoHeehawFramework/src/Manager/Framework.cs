@@ -156,11 +156,10 @@ namespace NicoHeehaw.Framework.Manager
                 {
                     // The cutoff is recomputed for every file. With a cache time of 7, a file last
                     // written 8 days ago is deleted and one written 6 days ago is kept.
-                    var remove = DateTime.Now.AddDays(-SettingManager.NicoHeehaw.ImageCacheTime);
+                    var cutoff = DateTime.Now.AddDays(-SettingManager.NicoHeehaw.ImageCacheTime);
                     // Age is measured by last write time, not last access, so an image that is
                     // read often still expires a fixed number of days after it was downloaded.
-                    var lastAccess = File.GetLastWriteTime(file);
-                    if (lastAccess < remove)
+                    if (File.GetLastWriteTime(file) < cutoff)
                     {
                         // A file that is locked or already gone is skipped so that exit still
                         // completes.
@@ -172,8 +171,8 @@ namespace NicoHeehaw.Framework.Manager
         }
 
         /// <summary>
-        /// The folder is resolved relative to the executable and created on demand, so every caller
-        /// can assume it exists.
+        /// The folder is resolved relative to the folder of this assembly (NicoHeehawFramework.dll)
+        /// and created on demand, so every caller can assume it exists.
         /// </summary>
         private static string getImageFolder()
         {
@@ -366,7 +365,7 @@ namespace NicoHeehaw.Framework.Manager
             // 監視スレッドにURLを追加する。
             var urls = _modules.SelectMany(x => x.Value).Distinct().ToList();
             var live = new List<LiveThreadItem>();
-            var list2Str = new List<string>();
+            var liveUrls = new List<string>();
 
             foreach (var url in urls)
             {
@@ -377,7 +376,7 @@ namespace NicoHeehaw.Framework.Manager
                 {
                     item.TimeReset();
                     live.Add(item);
-                    list2Str.Add(item.Url);
+                    liveUrls.Add(item.Url);
                 }
                 else
                 {
@@ -392,12 +391,12 @@ namespace NicoHeehaw.Framework.Manager
                         live.Except(_threads).ToList().ForEach(x => x.Dispose());
                         throw;
                     }
-                    list2Str.Add(url);
+                    liveUrls.Add(url);
                 }
             }
 
             // URLがない監視スレッドを終了（外したりしたものを除去）
-            var removes = _threads.Where(x => list2Str.Contains(x.Url) == false).ToList();
+            var removes = _threads.Where(x => liveUrls.Contains(x.Url) == false).ToList();
             // Items for URLs that no module watches any more are disposed here. Items kept in the
             // new list are not disposed.
             removes.ForEach(x => x.Dispose());
@@ -467,11 +466,11 @@ namespace NicoHeehaw.Framework.Manager
                     // modified" reply counts as no new posts.
                     if (newCount != 0)
                     {
-                        readItem.TimeInc();
+                        readItem.TimeShorten();
                     }
                     else if (_threads.Contains(readItem))
                     {
-                        readItem.TimeDec();
+                        readItem.TimeLengthen();
                     }
                 }
 
@@ -608,7 +607,7 @@ namespace NicoHeehaw.Framework.Manager
             }
         }
 
-        public void TimeInc()
+        public void TimeShorten()
         {
             if (this.Bbs.Type == BbsType.Net)
             {
@@ -624,7 +623,7 @@ namespace NicoHeehaw.Framework.Manager
             }
         }
 
-        public void TimeDec()
+        public void TimeLengthen()
         {
             if (this.Bbs.Type == BbsType.Net)
             {

@@ -78,8 +78,8 @@ namespace NicoHeehaw.Framework.Manager {
 			Serialize<NicoHeehawSet>(NicoHeehawXmlPath, NicoHeehaw);
 		}
 		/// <summary>
-		/// The existing file is deleted first. If writing then fails, nothing remains on disk, and
-		/// the next Start falls back to defaults.
+		/// The existing file is deleted first. If writing then fails, the old file is already gone
+		/// (at most an empty or partial file is left), and the next Start falls back to defaults.
 		/// </summary>
 		private static void Serialize<T>(string path, object obj) {
 			File.Delete(path);
@@ -101,8 +101,7 @@ namespace NicoHeehaw.Framework.Manager {
 					using (var sr = new StreamReader(path))
 					using (var xr = XmlReader.Create(sr)) {
 						var s = new DataContractSerializer(typeof(T));
-						T obj = (T)s.ReadObject(xr);
-						return obj;
+						return (T)s.ReadObject(xr);
 					}
 				}
 				catch {

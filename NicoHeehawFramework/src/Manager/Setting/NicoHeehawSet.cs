@@ -389,7 +389,7 @@ namespace NicoHeehaw.Framework.Manager.Setting
         {
         }
         /// <summary>
-        /// Creates Main and Niconico; every later step dereferences Niconico, so this must stay
+        /// Creates Main and Niconico; Set050 to Set080 dereference Niconico, so this must stay
         /// first.
         /// </summary>
         protected override void Set000()

@@ -149,8 +149,7 @@ namespace NicoHeehaw.Framework.Manager.Setting
                 return false;
             }
 
-            HistoryItem item = HistoryItems[url];
-            return item.NGFlg == ngFlg;
+            return HistoryItems[url].NGFlg == ngFlg;
         }
 
         /// <summary>
@@ -172,8 +171,7 @@ namespace NicoHeehaw.Framework.Manager.Setting
             return HistoryItems.Values.Where(x => x.Url.ToLower().StartsWith("#")).Where(x =>
             {
                 if (x.Url.HasNone()) { return false; }
-                var urlparse = new Bbs.Twitter.TwitterUrlParse(x.Url, true);
-                return urlparse.IsEnabled;
+                return new Bbs.Twitter.TwitterUrlParse(x.Url, true).IsEnabled;
             }).ToList();
         }
 
