@@ -307,8 +307,8 @@ namespace NicoHeehaw.View
                 var kakikoOK = false;
                 try
                 {
-                    // Subscribed only for this post and removed in finally, so prompts from other
-                    // posts never reach this window.
+                    // Subscribed only while this post runs and removed in finally. The event is
+                    // static, so meanwhile a prompt from another window's post reaches this one too.
                     Event.BbsKakikoConfirm += KakikoConfirm;
 
                     this.DispatchASync(() =>
@@ -440,13 +440,13 @@ namespace NicoHeehaw.View
                     this.btnKakiko.IsEnabled = true;
                     this.KakikoTimeDefault = 0;
 
-                    var brush = this.txtKakikoText.Background = this.txtKakikoName.Background = this.txtKakikoMail.Background = Brushes.White;
+                    this.txtKakikoText.Background = this.txtKakikoName.Background = this.txtKakikoMail.Background = Brushes.White;
                 }
                 else
                 {
                     this.btnKakiko.Content = "あと{0}秒".Fmt(this.KakikoTime);
                     this.btnKakiko.IsEnabled = false;
-                    var brush = this.txtKakikoText.Background = this.txtKakikoName.Background = this.txtKakikoMail.Background = Brushes.Gray;
+                    this.txtKakikoText.Background = this.txtKakikoName.Background = this.txtKakikoMail.Background = Brushes.Gray;
                 }
             });
         }

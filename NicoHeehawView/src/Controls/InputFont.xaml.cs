@@ -174,8 +174,8 @@ namespace NicoHeehaw.View.Controls
         {
             lblSample.FontFamily = new System.Windows.Media.FontFamily(FontFamilyName);
             lblSample.FontSize = FontSize;
-            // This uses Normal for not bold, while FlowTextGeometry uses Medium, so the preview
-            // weight can differ from the rendered text.
+            // This uses Normal for not bold, the same weight as the FontWeights.Regular that the
+            // flowing and list labels use.
             lblSample.FontWeight = FontBold ? FontWeights.Bold : FontWeights.Normal;
         }
 

@@ -17,8 +17,7 @@ namespace NicoHeehaw.View.Controls
                 || (value is string && SettingManager.History.Contains((string)value)))
             {
                 // A new brush is made on every call, so rows do not share one brush instance.
-                Brush bg = new LinearGradientBrush(Colors.SkyBlue, Colors.Transparent, 45.0d);
-                return bg;
+                return new LinearGradientBrush(Colors.SkyBlue, Colors.Transparent, 45.0d);
             }
             else
             {

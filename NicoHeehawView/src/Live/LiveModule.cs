@@ -44,10 +44,10 @@ namespace NicoHeehaw.View.Live {
 		private static Int32 StatusRefresh => Extensions.分(10);
 		private static Int32 StatusRuiji => Extensions.秒(10);
 		private static Int32 StatusIkioi => Extensions.ミリ秒(1);
-		private Int32 roujiCnt;
-		private Boolean roujiFlg;
-		private String roujiUrl;
-		private String roujiTitle;
+		private Int32 ruijiCnt;
+		private Boolean ruijiFlg;
+		private String ruijiUrl;
+		private String ruijiTitle;
 
 		/// <summary>
 		/// ライブの状態
@@ -223,9 +223,7 @@ namespace NicoHeehaw.View.Live {
 		/// </summary>
 		/// <param name="cnt">処理された回数</param>
 		public void refresh(Int32 cnt) {
-			var cls = new LiveThreadChangeDT();
-			var ls = cls.Start(Url, Title);
-			LiveManager.Add(this, ls);
+			LiveManager.Add(this, new LiveThreadChangeDT().Start(Url, Title));
 		}
 
 		/// <summary>
@@ -237,10 +235,10 @@ namespace NicoHeehaw.View.Live {
 			// against the old thread.
 			switch (cnt) {
 			case 1:
-				roujiCnt = 0;
-				roujiFlg = false;
-				roujiUrl = Url;
-				roujiTitle = Title;
+				ruijiCnt = 0;
+				ruijiFlg = false;
+				ruijiUrl = Url;
+				ruijiTitle = Title;
 				OnMessage("次スレ移動開始");
 				break;
 			// At the 60th run, about ten minutes at ten-second spacing, the search gives up and
@@ -250,23 +248,22 @@ namespace NicoHeehaw.View.Live {
 				return;
 			}
 
-			var cls = new LiveThreadChangeDT();
-			var ls = cls.Start(roujiUrl, roujiTitle);
+			var ls = new LiveThreadChangeDT().Start(ruijiUrl, ruijiTitle);
 			int cnt2 = ls.Count;
 			LiveManager.Add(this, ls);
 			// A run with no match resets the hit counter, so only five matching runs in a row
 			// return to refresh.
 			if (cnt2 == 0) {
-				roujiCnt = 0;
+				ruijiCnt = 0;
 				return;
 			}
-			roujiCnt++;
+			ruijiCnt++;
 			// The moved message is sent once per search.
-			if (!roujiFlg) {
+			if (!ruijiFlg) {
 				OnMessage("次スレに移動しました");
-				roujiFlg = true;
+				ruijiFlg = true;
 			}
-			if (roujiCnt == 5) {
+			if (ruijiCnt == 5) {
 				SetStatus(LiveStatusType.リフレッシュ);
 				return;
 			}
@@ -277,9 +274,7 @@ namespace NicoHeehaw.View.Live {
 		/// <param name="cnt">処理された回数</param>
 		private void ikioi(Int32 cnt) {
 			// Search the board for the most active open thread and hand it to LiveManager.
-			var cls = new LiveThreadChangeIkioi();
-			var ls = cls.Start(Url, Title);
-			LiveManager.Add(this, ls);
+			LiveManager.Add(this, new LiveThreadChangeIkioi().Start(Url, Title));
 			// Back to refresh once moved; every Add resets the thread's interval in LiveManager.
 			SetStatus(LiveStatusType.リフレッシュ);
 		}

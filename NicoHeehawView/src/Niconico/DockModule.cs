@@ -73,13 +73,14 @@ namespace NicoHeehaw.View.Niconico
         {
             this.View.DispatchASync(new Action(() =>
             {
-                // Clicking on the overlay itself gives zero, which cancels the dock.
-                var vector = GetHWndFromScreenPos(mp);
+                // A point on the overlay itself gives zero; then nothing is docked and a current
+                // dock is kept.
+                var hwnd = GetHWndFromScreenPos(mp);
 
-                if (vector == IntPtr.Zero)
+                if (hwnd == IntPtr.Zero)
                     return;
 
-                DockStart(vector);
+                DockStart(hwnd);
 
                 // Resets the margins after DockStart measured them, so the overlay snaps 2 px
                 // inside the target. Clearing the last position makes the next tick see a change
@@ -126,8 +127,8 @@ namespace NicoHeehaw.View.Niconico
             var r = new Win32API.RECT();
             Win32API.GetWindowRect(newWHND, ref r);
 
-            // Margins from each edge of the target; ap keeps these fixed as the target moves or
-            // resizes.
+            // Margins from each edge of the target; FollowDockTarget keeps these fixed as the
+            // target moves or resizes.
             相対.top = (int)View.Top - r.top;
             相対.left = (int)View.Left - r.left;
             相対.bottom = r.bottom - (int)(View.Top + View.Height);
@@ -178,7 +179,7 @@ namespace NicoHeehaw.View.Niconico
             if (View.MouseModule.CaptureType != MouseModule.CaptureTypeEnum.None)
                 return;
 
-            View.DispatchASync(ap);
+            View.DispatchASync(FollowDockTarget);
         }
 
         private void DockTich_ChangeTopLevel()
@@ -216,7 +217,7 @@ namespace NicoHeehaw.View.Niconico
             }
         }
 
-        private void ap()
+        private void FollowDockTarget()
         {
             var r = new Win32API.RECT();
 

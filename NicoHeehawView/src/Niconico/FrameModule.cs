@@ -81,9 +81,7 @@ namespace NicoHeehaw.View.Niconico
                 // smaller than the two bands.
                 var inRect = new Rect(nicoRect.Left + 許容範囲, nicoRect.Top + 許容範囲, Math.Max(0, nicoRect.Width - 許容範囲 * 2), Math.Max(0, nicoRect.Height - 許容範囲 * 2));
                 var outRect = new Rect(nicoRect.Left - 許容範囲, nicoRect.Top - 許容範囲, nicoRect.Width + 許容範囲 * 2, nicoRect.Height + 許容範囲 * 2);
-                var cond = outRect.InPoint(ms);
-                var icon = inRect.OutPoint(ms);
-                if (cond && icon || IsShowOne || IsShowInfinity)
+                if (outRect.InPoint(ms) && inRect.OutPoint(ms) || IsShowOne || IsShowInfinity)
                 {
                     frameShow(true);
                 }
@@ -121,18 +119,18 @@ namespace NicoHeehaw.View.Niconico
             // Keeps the frame visible while the white flash fades over 1.5 s; both are cleared
             // when the fade completes.
             this.IsShowInfinity = true;
-            var to3 = new ColorAnimation
+            var fade = new ColorAnimation
             {
                 From = Colors.White,
                 To = Colors.Transparent,
                 Duration = TimeSpan.FromMilliseconds(1500)
             };
-            to3.Completed += (_, __) =>
+            fade.Completed += (_, __) =>
             {
                 this.IsShowInfinity = false;
                 this.View.rctFrame.Fill = null;
             };
-            View.rctFrameFill.BeginAnimation(SolidColorBrush.ColorProperty, to3);
+            View.rctFrameFill.BeginAnimation(SolidColorBrush.ColorProperty, fade);
         }
     }
 }

@@ -67,8 +67,8 @@ namespace NicoHeehaw.View.Niconico
         /// </summary>
         public MouseModule(NiconicoView view)
         {
-            // One instance per overlay; Load must run before any mouse handling and Unload before
-            // the view is dropped, or the handlers keep the view alive.
+            // One instance per overlay; Load attaches its handlers to the view's own mouse events
+            // and Unload removes them.
             this.View = view;
         }
 
@@ -315,8 +315,8 @@ namespace NicoHeehaw.View.Niconico
                 case CaptureTypeEnum.ResizeTopLeft:
                 case CaptureTypeEnum.ResizeTopRight:
                     this.View.Top += dy;
-                    // Height and Width are not clamped here, so dragging an edge past the opposite
-                    // one can drive them toward zero or below.
+                    // Height and Width are not checked here; NiconicoView's Height and Width
+                    // setters raise any value below MinHeight/MinWidth (0) to that minimum.
                     this.View.Height -= dy;
                     break;
 

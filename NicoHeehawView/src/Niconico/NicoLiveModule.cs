@@ -201,7 +201,7 @@ namespace NicoHeehaw.View.Niconico
                     var  endColor = System.Windows.Media.Colors.Red;
                     // Read progress is rounded down to whole tens of percent, so the title colour
                     // changes in ten steps; e.g. 537 of 1000 gives 50.
-                    var val = ((int)((double)item.CurrentNo/(double)item.ThreadMax*100) / 10) * 10;
+                    var val = ((int)((double)item.CurrentNo/item.ThreadMax*100) / 10) * 10;
                     View.lblTitle.Background = new System.Windows.Media.SolidColorBrush(Extensions.PersentColor(startColor.Value, endColor, val));
                 }
 
@@ -213,7 +213,7 @@ namespace NicoHeehaw.View.Niconico
 
                     //処理速度計算
                     //100ms * items.Count / Sec / 100ms;
-                    this.TickAdd = (double)this.ResQueue.Count / (double)(sec / 100);
+                    this.TickAdd = (double)this.ResQueue.Count / (sec / 100);
                 }
 
                 #endregion
@@ -303,10 +303,9 @@ namespace NicoHeehaw.View.Niconico
                         break;
 
                     //描画実行
-                    var res = this.ResView.Run(item);
                     // If the view refuses the post it stays at the head of the queue and the
                     // credit is kept, so it is retried next tick in the same order.
-                    if (!res)
+                    if (!this.ResView.Run(item))
                         break;
 
                     this.TickTotal -= 1d;

@@ -20,9 +20,7 @@ namespace NicoHeehaw.View.Live.SubModule {
 			using (IBbs bbs = BbsManager.Create(murl)) {
 				var boardInfo = bbs.GetInfo();
 				// Threads at or above the board's ThreadMax are full and are dropped.
-				var xall = bbs.GetNewList().Cast<BbsThreadItem>().ToList();
-				//121未満だけ取り出す
-				List<BbsThreadItem> lsti = xall.Where(x => x.Count < boardInfo.ThreadMax).ToList();
+				List<BbsThreadItem> lsti = bbs.GetNewList().Cast<BbsThreadItem>().Where(x => x.Count < boardInfo.ThreadMax).ToList();
 				//編集距離の判定結果をTagに入れる
 				lsti.ForEach(x => {
 					//０行目同士の半分以下しか違わないのが条件
@@ -35,9 +33,9 @@ namespace NicoHeehaw.View.Live.SubModule {
 					yy = yy.Substring(0, len);
 					// A title passes when the distance is at most half the compared length, e.g.
 					// 20 characters allow a distance of up to 10.
-					var len3 = xx.Length / 2;  //0.5より大きな距離の物は除去
+					var maxLd = xx.Length / 2;  //0.5より大きな距離の物は除去
 					var ld = Distance.LD(xx, yy);
-					x.Tag = ld <= len3 ? true :
+					x.Tag = ld <= maxLd ? true :
 						 false;
 				});
 
@@ -47,8 +45,7 @@ namespace NicoHeehaw.View.Live.SubModule {
 				lsti = lsti.Where(x => tc.Compare(x.Text)).ToList();
 
 				//勢い順に並べて上限件数だけ取る
-				var ls = lsti.Where(x => (Boolean)x.Tag).OrderByDescending(x => x.Ikioi).Take(SettingManager.NicoHeehaw.LiveThreadMax).ToList();
-				return ls.Select(x => x.Url).ToList();
+				return lsti.Where(x => (Boolean)x.Tag).OrderByDescending(x => x.Ikioi).Take(SettingManager.NicoHeehaw.LiveThreadMax).Select(x => x.Url).ToList();
 			}
 		}
 	}

@@ -18,14 +18,13 @@ namespace NicoHeehaw.View.Live.SubModule {
 			var murl = BbsManager.ThreadToBoardUrl(url);
 			using (IBbs bbs = BbsManager.Create(murl)) {
 				var boardInfo = bbs.GetInfo();
-				//121未満だけ取り出す
-				var xall = bbs.GetNewList().Cast<BbsThreadItem>().ToList();
-				List<BbsThreadItem> lsti = xall.Where(x => x.Count < boardInfo.ThreadMax).ToList();
+				//ThreadMax未満だけ取り出す
+				List<BbsThreadItem> lsti = bbs.GetNewList().Cast<BbsThreadItem>().Where(x => x.Count < boardInfo.ThreadMax).ToList();
 				// Sorted descending so FirstOrDefault yields the most active thread.
 				lsti = lsti.OrderByDescending(x => x.Ikioi).ToList();
-				BbsThreadItem lsti2 = lsti.FirstOrDefault();
-				if (lsti2 == null) return new List<String>();
-				return new List<String> { lsti2.Url };
+				BbsThreadItem mostActive = lsti.FirstOrDefault();
+				if (mostActive == null) return new List<String>();
+				return new List<String> { mostActive.Url };
 			}
 
 		}

@@ -148,15 +148,15 @@ namespace NicoHeehaw.View.Niconico.ResView
                     return;
                 }
 
-                var novaiImage = new NicoImage();
-                var loadingSize = this.GetFitSize(bitmap);
-                novaiImage.Width = loadingSize.Width;
-                novaiImage.Height = loadingSize.Height;
-                novaiImage.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-                novaiImage.Stretch = System.Windows.Media.Stretch.Uniform;
-                novaiImage.Source = bitmap;
-                nlm.View.drawImage.Children.Add(novaiImage);
-                画像アニメーション(novaiImage);
+                var image = new NicoImage();
+                var fitSize = this.GetFitSize(bitmap);
+                image.Width = fitSize.Width;
+                image.Height = fitSize.Height;
+                image.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
+                image.Stretch = System.Windows.Media.Stretch.Uniform;
+                image.Source = bitmap;
+                nlm.View.drawImage.Children.Add(image);
+                画像アニメーション(image);
 
 
             });

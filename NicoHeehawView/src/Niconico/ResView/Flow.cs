@@ -219,36 +219,36 @@ namespace NicoHeehaw.View.Niconico.ResView
                 return false;
 
             FlowTextLabel former = this.flowLasted[row];
-            FlowTextLabel today = new FlowTextLabel();
+            FlowTextLabel label = new FlowTextLabel();
             // Parked above the top edge during layout so the label does not flash at a visible
             // spot before it is placed.
-            today.Top = -nlm.Setting.Overflow_FontSize - 30;
-            today.Left = 0;
-            today.FontFamily = new FontFamily(SettingManager.NicoHeehaw.Niconico.Overflow_FontFamily);
-            today.FontSize = (int)SettingManager.NicoHeehaw.Niconico.Overflow_FontSize;
-            today.FontWeight = SettingManager.NicoHeehaw.Niconico.Overflow_FontBold ? FontWeights.Bold : FontWeights.Regular;
-            today.Foreground = new SolidColorBrush(GetFontColor());
-            today.Content = ラベルparseText(res.Text);
+            label.Top = -nlm.Setting.Overflow_FontSize - 30;
+            label.Left = 0;
+            label.FontFamily = new FontFamily(SettingManager.NicoHeehaw.Niconico.Overflow_FontFamily);
+            label.FontSize = (int)SettingManager.NicoHeehaw.Niconico.Overflow_FontSize;
+            label.FontWeight = SettingManager.NicoHeehaw.Niconico.Overflow_FontBold ? FontWeights.Bold : FontWeights.Regular;
+            label.Foreground = new SolidColorBrush(GetFontColor());
+            label.Content = ラベルparseText(res.Text);
             if (KakikoManager.ContainsText(res))
             {
-                today.BorderBrush = new SolidColorBrush(Colors.Red);
-                today.BorderThickness = new Thickness(3);
+                label.BorderBrush = new SolidColorBrush(Colors.Red);
+                label.BorderThickness = new Thickness(3);
             }
-            nlm.View.drawCanvas.Children.Add(today);
+            nlm.View.drawCanvas.Children.Add(label);
             try
             {
-                today.UpdateLayout();
+                label.UpdateLayout();
             }
             catch (Exception e)
             {
                 Log.Debug(res);
                 Log.Debug(e);
-                today.Remove();
+                label.Remove();
                 return true;
             }
             double left = 0;
             // Rows are spaced by the font size; e.g. row 3 at size 24 sits at Top 72.
-            double buttom = row * nlm.Setting.Overflow_FontSize;
+            double top = row * nlm.Setting.Overflow_FontSize;
             if (former != null)
             {
                 left = former.Left + former.Width;
@@ -259,10 +259,10 @@ namespace NicoHeehaw.View.Niconico.ResView
             {
                 left = nlm.View.Width;
             }
-            today.Left = left;
-            today.Top = buttom;
-            ラベルのアニメ開始(today);
-            flowLasted[row] = today;
+            label.Left = left;
+            label.Top = top;
+            ラベルのアニメ開始(label);
+            flowLasted[row] = label;
             return true;
         }
 
@@ -283,7 +283,7 @@ namespace NicoHeehaw.View.Niconico.ResView
             // Cut to the configured maximum length after trimming, so the limit counts only
             // visible characters.
             if (SettingManager.NicoHeehaw.Niconico.Overflow_Mojisuu < text.Length)
-                text = text.Substring(0, (int)SettingManager.NicoHeehaw.Niconico.Overflow_Mojisuu);
+                text = text.Substring(0, SettingManager.NicoHeehaw.Niconico.Overflow_Mojisuu);
             return text;
         }
 

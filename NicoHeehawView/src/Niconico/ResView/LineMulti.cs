@@ -47,49 +47,49 @@ namespace NicoHeehaw.View.Niconico.ResView
 
         private bool 行作成(Bbs.BbsResItem res)
         {
-            var flowAA = new ResListItem();
-            flowAA.FontFamily = new FontFamily(SettingManager.NicoHeehaw.Niconico.List_FontFamily);
-            flowAA.FontSize = SettingManager.NicoHeehaw.Niconico.List_FontSize;
-            flowAA.FontWeight = SettingManager.NicoHeehaw.Niconico.List_FontBold ? FontWeights.Bold : FontWeights.Regular;
-            flowAA.Foreground = new SolidColorBrush(GetFontColor());
-            flowAA.No = res.No.ToString();
-            flowAA.Text = 表示文字の取得(res);
-            flowAA.Padding = new Thickness(0);
-            flowAA.Margin = new Thickness(0);
+            var line = new ResListItem();
+            line.FontFamily = new FontFamily(SettingManager.NicoHeehaw.Niconico.List_FontFamily);
+            line.FontSize = SettingManager.NicoHeehaw.Niconico.List_FontSize;
+            line.FontWeight = SettingManager.NicoHeehaw.Niconico.List_FontBold ? FontWeights.Bold : FontWeights.Regular;
+            line.Foreground = new SolidColorBrush(GetFontColor());
+            line.No = res.No.ToString();
+            line.Text = 表示文字の取得(res);
+            line.Padding = new Thickness(0);
+            line.Margin = new Thickness(0);
 
             if (KakikoManager.ContainsText(res))
             {
-                flowAA.BorderBrush = new SolidColorBrush(Colors.Red);
-                flowAA.BorderThickness = new Thickness(3);
+                line.BorderBrush = new SolidColorBrush(Colors.Red);
+                line.BorderThickness = new Thickness(3);
             }
             // Added to a stack panel, so earlier entries move as new ones arrive or old ones are
             // removed.
-            nlm.View.drawStack.Children.Add(flowAA);
+            nlm.View.drawStack.Children.Add(line);
             try
             {
-                flowAA.UpdateLayout();
+                line.UpdateLayout();
             }
             catch (Exception e)
             {
                 Log.Debug(res);
                 Log.Debug(e);
-                flowAA.Remove();
+                line.Remove();
                 return true;
             }
-            行のアニメ開始(flowAA);
+            行のアニメ開始(line);
             return true;
         }
 
-        private void 行のアニメ開始(ResListItem flowText)
+        private void 行のアニメ開始(ResListItem line)
         {
-            double height = flowText.Height;
+            double height = line.Height;
             Duration to1 = 100.ミリ秒().ToDuration();
             Duration to2 = SettingManager.NicoHeehaw.Niconico.List_MojiTime.ToDuration();
             // Grows from 0 to the measured height in 100 ms, then holds that height for the list
             // display time before deletion.
             var da1 = new DoubleAnimation { From = 0, To = height, Duration = to1, };
             var da2 = new DoubleAnimation { From = height, To = height, Duration = to2 };
-            flowText.AnimationAndDelete(FrameworkElement.HeightProperty, da1, da2);
+            line.AnimationAndDelete(FrameworkElement.HeightProperty, da1, da2);
         }
 
         private string 表示文字の取得(Bbs.BbsResItem res)
