@@ -23,8 +23,7 @@ namespace NicoHeehaw.ViewModel
     /// </summary>
     public event EventHandler Loaded
     {
-      // Public wrapper over the private event; raised only through OnLoaded, which the view calls
-      // once it has finished loading.
+      // Public wrapper over the private event; raised only through OnLoaded.
       add
       {
         _loaded += value;
@@ -387,8 +386,8 @@ namespace NicoHeehaw.ViewModel
       // URLが無効の場合中断
       if (url == null || url == "")
         return;
-      // The bbs object is used only to classify the address and is disposed on every path,
-      // including the early return for unsupported input.
+      // The bbs object is used only to classify the address and is disposed on every path;
+      // for unsupported input it is null and there is nothing to dispose.
       using (IBbs bbs = BbsManager.Create(url))
       {
         // 指定されたURLがサポートしていない形式の場合
@@ -412,10 +411,10 @@ namespace NicoHeehaw.ViewModel
             // ニコ生を開く
             showNiconico(url, title);
             // 該当の生放送に対応するしたらばを開いておく
-            var boarurl = BbsManager.ThreadToBoardUrl(url);
+            var boardUrl = BbsManager.ThreadToBoardUrl(url);
             // The board address is derived from the stream address, so a stream and a pasted board
             // address can share one tab, because showThread reuses tabs by URL.
-            showThread(boarurl);
+            showThread(boardUrl);
             break;
           // Any mode other than Board or Thread is reported with the same message as an address
           // that no handler recognised.

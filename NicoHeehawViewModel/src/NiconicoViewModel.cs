@@ -360,7 +360,7 @@ namespace NicoHeehaw.ViewModel
       }
     }
     /// <summary>
-    /// コメントリーを表示するかどうか
+    /// １行リストを表示するかどうか
     /// </summary>
     public bool IsViewOneList
     {
@@ -389,7 +389,7 @@ namespace NicoHeehaw.ViewModel
     }
 
     /// <summary>
-    /// ただのテキストブラウザーの表示にするかどうか
+    /// 何も表示しないかどうか
     /// </summary>
     public bool IsViewNone
     {

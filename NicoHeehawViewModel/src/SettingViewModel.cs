@@ -197,8 +197,7 @@ namespace NicoHeehaw.ViewModel
     {
       // Uses the != operator on whatever type ChFilter has; the button is enabled only while the
       // working filter differs from the default.
-      var i = Tmp.Main.ChFilter != SettingManager.NicoHeehaw.Main.ChFilterDefault;
-      return i;
+      return Tmp.Main.ChFilter != SettingManager.NicoHeehaw.Main.ChFilterDefault;
     }
     private void ExcuteMain_FilterDefCommand(object param)
     {

@@ -26,7 +26,7 @@ namespace NicoHeehaw.ViewModel.Main
 
         public BoardTabPart()
         {
-            // Placeholder title until the first load succeeds.
+            // Placeholder title until the first load starts.
             this.Title = "(なし)";
             this.Enabled = true;
             this.Selected = false;

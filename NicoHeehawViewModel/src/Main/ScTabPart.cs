@@ -109,7 +109,7 @@ namespace NicoHeehaw.ViewModel.Main
 
                     foreach (var item in _itemsource)
                     {
-                        // Placeholder values shown until each thread's busiest new post is
+                        // Placeholder values shown until each board's busiest new thread is
                         // fetched.
                         item.Tag = "－";
                         item.Ikioi = 0;
@@ -131,21 +131,21 @@ namespace NicoHeehaw.ViewModel.Main
                             if (true == reloadTPEx.IsAborting) return;
                             using (var bbs = BbsManager.Create(item.Url))
                             {
-                                // Takes the new post with the highest Ikioi that is not on the NG
+                                // Takes the new thread with the highest Ikioi that is not on the NG
                                 // list, or null when there is none.
-                                var list = bbs.GetNewList().Cast<BbsThreadItem>()
+                                var topThread = bbs.GetNewList().Cast<BbsThreadItem>()
                                     .Where(x => false == SettingManager.History.NGContains(x.Url))
                                     .OrderByDescending(x => x.Ikioi).FirstOrDefault();
-                                if (list != null)
+                                if (topThread != null)
                                 {
-                                    item.Tag = list.Text;
-                                    item.Ikioi = list.Ikioi;
+                                    item.Tag = topThread.Text;
+                                    item.Ikioi = topThread.Ikioi;
 
-                                    // Keyed by post Url, so the same post seen through two items
+                                    // Keyed by thread Url, so the same thread seen through two items
                                     // counts once.
-                                    if (false == analyze.ContainsKey(list.Url))
+                                    if (false == analyze.ContainsKey(topThread.Url))
                                     {
-                                        analyze.Add(list.Url, list.Text);
+                                        analyze.Add(topThread.Url, topThread.Text);
                                     }
                                 }
                             }
