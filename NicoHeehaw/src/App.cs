@@ -47,8 +47,7 @@ namespace NicoHeehaw
                     SettingManager_SettingUpdate(null, null);
                     SettingManager.SettingUpdate += new EventHandler(SettingManager_SettingUpdate);
 
-                    View.MainView view = View.MainView.Create();
-                    view.Show();
+                    View.MainView.Create().Show();
                 }
             }
             catch (Exception ex)

@@ -26,8 +26,7 @@ namespace CoreTweet.Streaming
             foreach (var expression in streamingParameters)
             {
                 string name = expression.Parameters[0].Name;
-                object value = expression.Compile()(name);
-                Parameters[name] = value;
+                Parameters[name] = expression.Compile()(name);
             }
         }
     }
